@@ -1,0 +1,7 @@
+namespace STM
+{
+    internal interface IStateListAccessOwner
+    {
+        STM.StateList States { get; set; }
+    }
+}

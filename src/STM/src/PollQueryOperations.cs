@@ -1,0 +1,18 @@
+using Logger;
+using CCM;
+
+namespace STM
+{
+	/// <summary>
+	/// Implementation of poll query operation
+	/// </summary>
+	internal class PollQueryOperations : STM.OperationInterfaces.IPollQueryOperations
+	{
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public PollQueryOperations()
+		{
+		}
+	}
+}
