@@ -1,4 +1,3 @@
-using STM.Utils;
 
 namespace STM
 {

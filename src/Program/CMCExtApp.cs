@@ -15,6 +15,23 @@ namespace STM
             m_oLogger = a_oLogger;
         }
 
+        /// <summary>
+        /// Applies ExternalApp/(utility)/(destination) states: start, stop and properties.
+        /// </summary>
+        public bool ProcessCommand(STM.Objects.IClassRoom a_ClassRoom, STM.Objects.IStateList a_StateList)
+        {
+            for (int i = 0; i < a_StateList.Count; i++)
+            {
+                STM.Objects.IStateList pUtil = a_StateList.GetStateListInterface(i);
+                for (int j = 0; j < pUtil.Count; j++)
+                {
+                    STM.Objects.IStateList pDestination = pUtil.GetStateListInterface(j);
+                    Start(Convert.ToInt32(pUtil.Type), a_ClassRoom, pDestination.Type, pDestination.Operation, pDestination);
+                }
+            }
+            return true;
+        }
+
         private void Start(int a_Util, STM.Objects.IClassRoom a_ClassRoom, object a_Destination, Enums.StateOperation a_Operation, STM.Objects.IStateList a_Properties)
         {
             // _StartTime State가 온 경우

@@ -5,7 +5,7 @@ using STM.Enums;
 
 namespace STM
 {
-    public class RawPacketSTM : RawPacket
+    public class RawPacketSTM : RawPacket.Packet
     {
         private IUser m_pSender;
         private int m_iClass;

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using CMCNetwork;
 
-using Common;
 using NCommon;
 
 namespace STM
@@ -134,6 +132,15 @@ namespace STM
             ApplyEventCall(EventCallState);
 
             return false;
+        }
+
+        private void ApplyEventCall(Objects.IStateList a_pEventCallState)
+        {
+            if (a_pEventCallState == null || a_pEventCallState.Value == null)
+                return;
+
+            TError eError = 0;
+            Utils.Camelot.Player.CMCPlayerEventCall((TEventCall)a_pEventCallState.Value, ref eError, 0);
         }
 
         private Boolean ApplyPlayerState(Objects.IStateList a_pStateList)

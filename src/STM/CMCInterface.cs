@@ -14,7 +14,6 @@ using RawPacket;
 
 using NCommon;
 using CMCCommon;
-using STMCommon;
 using CMC;
 
 
@@ -427,7 +426,7 @@ namespace STM
 		/// <param name="a_pData">Data to send</param>
 		/// <param name="a_PacketClass">Class of social packet, to speed up between module operations</param>
 		/// <returns>zero on success</returns>
-		public virtual int SendData( Object a_pClassRoom, Object a_pTo, Object a_pData, CMCCommon.PacketClass a_PacketClass ) 
+		public virtual int SendData( Object a_pClassRoom, Object a_pTo, Object a_pData, Enums.PacketClass a_PacketClass ) 
 		{
 			return 0;
 		}
@@ -1372,7 +1371,7 @@ namespace STM
 			IClassRoom pClassRoom = a_Transfer.Classroom as IClassRoom;
 			IItem pDestination = a_Transfer.Destination as IItem;
 
-			if( a_Transfer.Type == FileUtility.FileTransferType.Send )
+			if( a_Transfer.Type == CMC.FileUtility.FileTransferType.Send )
 			{
 				Utils.Events.RaiseFileStartSend( new Events.FileStartEventArgs(  pClassRoom, pDestination, new Events.StartTransferEventArgs( a_Transfer ) ) );
 			}
@@ -1383,7 +1382,7 @@ namespace STM
 
 			return 0;
 		}
-		void CMCFileUtilTransferEnded( FileUtility.TransferEndedEventArgs a_Args ) 
+		void CMCFileUtilTransferEnded( CMC.FileUtility.TransferEndedEventArgs a_Args ) 
 		{
 			if( m_bQuit == false )
 			{

@@ -6,7 +6,7 @@ using STM.Enums;
 using STM.Events;
 using System.Timers;
 using CMCCommon;
-using Logger;
+using LoggerClient = Logger.LoggerClient;
 using Roundabout;
 
 namespace STM
@@ -383,6 +383,19 @@ namespace STM
                     }
                 }
             }
+        }
+        private void ProcessPlayerCommand()
+        {
+            NCommon.TError eError = 0;
+            if (m_pReceivedPacket.Command == PacketCommand.EVENTCALL)
+                Utils.Camelot.Player.CMCPlayerEventCall((NCommon.TEventCall)m_pReceivedPacket[0], ref eError, 0u);
+            else if (m_pReceivedPacket.Command == PacketCommand.PROPERTIES)
+                SetPlayerProperty(m_pReceivedPacket[0] as IPropertyBag, eError);
+        }
+        private void ProcessMixerCommand()
+        {
+            if (m_pReceivedPacket.Command == PacketCommand.RECORDING)
+                Utils.Camelot.Mixer.CMCSelectMixerDevice(Convert.ToInt32(m_pReceivedPacket[0]));
         }
         private void ProcessStreamerCommand()
         {

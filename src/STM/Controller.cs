@@ -6,7 +6,7 @@ using STM.Enums;
 using STM.Events;
 using System.Timers;
 using Roundabout;
-using Logger;
+using LoggerClient = Logger.LoggerClient;
 
 namespace STM
 {

@@ -152,7 +152,7 @@ namespace STM
 
 		virtual public void StartAudio(IClassRoom a_pClassRoom)
 		{
-			StartAudio(a_pClassRoom, null);
+			StartAudio(a_pClassRoom, (IPropertyBag)null);
 		}
 
 		virtual public void StartAudio(IClassRoom a_pClassRoom, ISession a_pSession)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using STM.Objects;
 using STM.Enums;
-using Utils;
 using ScreenTransfer;
 
 namespace STM
@@ -564,7 +563,7 @@ namespace STM
 			if (a_State == null)
 				return;
 
-			if (Communication.IAmServer == true && a_State.Root == true)
+			if (Utils.Communication.IAmServer == true && a_State.Root == true)
 				StateEvents.ProcessEvents(a_ClassRoom, a_Item, a_State);
 
 			StateList temp;
@@ -578,7 +577,7 @@ namespace STM
 					if (a_State.Operation == StateOperation.Delete && temp.Operation == StateOperation.None)
 						temp.Operation = StateOperation.Delete;
 
-					if (Communication.IAmServer == true)
+					if (Utils.Communication.IAmServer == true)
 						StateEvents.ProcessEvents(a_ClassRoom, a_Item, temp);
 
 					string strPath;
@@ -591,7 +590,7 @@ namespace STM
 						strPath = Names.Concat(a_StatePath, TypeToString(temp.Type));
 					}
 
-					if (Types.IsRelay(Communication.Me) == false && temp.Modified == true)
+					if (Types.IsRelay(Utils.Communication.Me) == false && temp.Modified == true)
 						StateEvents.ProcessCustomEvents(a_ClassRoom, a_Item, temp, strPath);
 
 					ProcessOperations(a_ClassRoom, a_Item, temp, strPath);
@@ -688,6 +687,11 @@ namespace STM
 					SetOperation(temp, a_Operation, a_MarkAll);
 				}
 			}
+		}
+
+		public static void SetOwned(IStateListAccessOwner a_Item, bool a_Owned)
+		{
+			SetOwned(a_Item.States, a_Owned);
 		}
 
 		public static void SetCreator(StateList a_State, IUser a_Creator)

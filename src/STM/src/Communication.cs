@@ -6,7 +6,6 @@ using Logger;
 using RawPacket;
 using CMCCommon;
 using CMC;
-using CCM;
 using STM;
 using STM.Objects;
 
@@ -824,6 +823,23 @@ namespace STM
       CMCCommon.CMCAddressBag pAddressBag = new CMCCommon.CMCAddressBag();
       pAddressBag.CCMAdd(a_Address);
       this.ModifyAddressTable(pAddressBag, a_Value);
+    }
+    /// <summary>
+    /// Modifies the reference counts of the addresses in the bag
+    /// </summary>
+    /// <param name="a_Addresses">The addresses modified</param>
+    /// <param name="a_Value">The modification to reference counting</param>
+    private void ModifyAddressTable(CMCCommon.CMCAddressBag a_Addresses, int a_Value)
+    {
+      foreach (CMCCommon.CMCClientAddress pAddress in a_Addresses.Addresses)
+      {
+        object pHashKey = pAddress.GetHashCode();
+        int iCount = (m_pAddressTable.ContainsKey(pHashKey) ? (int)m_pAddressTable[pHashKey] : 0) + a_Value;
+        if (iCount > 0)
+          m_pAddressTable[pHashKey] = iCount;
+        else
+          m_pAddressTable.Remove(pHashKey);
+      }
     }
     /// <summary>
     /// Checks whether the address table contains this address

@@ -1,5 +1,4 @@
 using Logger;
-using CCM;
 
 namespace STM
 {

@@ -1,6 +1,5 @@
 using System;
 using CMC;
-using CMCApplication;
 
 namespace STM
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using CMCCommon;
-using CMCCommon.Objects;
 using STM.Objects;
 using STM.Events;
 using STM.OperationInterfaces;

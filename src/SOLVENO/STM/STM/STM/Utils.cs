@@ -6,10 +6,7 @@ using STM.Events;
 using CMCCommon;
 using Logger.LoggerClient;
 using STM.Objects;
-using STM.Interfaces;
 using CMC;
-using CMCCommon.CMCMessages;
-using CMCCommon.CMCMessages.Enums;
 
 namespace STM
 {

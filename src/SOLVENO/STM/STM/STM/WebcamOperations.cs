@@ -1,6 +1,5 @@
 using System;
 using CMCCommon;
-using CMCCommon.Objects;
 using STM.Enums;
 using STM.Objects;
 using STM.Events;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using STM.Enums;
 using System;
 using System.Runtime.InteropServices;
-using Utils.Camelot;
+using static STM.Utils.Camelot;
 using Logger;
 
 namespace STM
@@ -11,13 +11,13 @@ namespace STM
     /// <summary>
     /// The main Audio object of the SYNEVEL ScreenTransferManager
     /// </summary>
-    class SYNEVELAudio : IDisposable
+    class CMCAudio : IDisposable
     {
         /// <summary>
         /// Sets the reference to the central logger
         /// </summary>
         /// <param name="a_oLogger">The central logger object</param>
-        public SYNEVELAudio(object a_oLogger)
+        public CMCAudio(object a_oLogger)
         {
             m_oLogger = a_oLogger;
         }
