@@ -258,6 +258,13 @@ namespace STM
                 if (pSession == null || pUser == null || pSession.m_pUserList.Contains(pUser) == (a_Operation != StateOperation.Delete))
                     return false;
 
+                // The session inherits the states of its first user, or of this user when forced
+                if (IAmServer && a_Operation != StateOperation.Delete && (a_bInitialInherit || pSession.m_pUserList.Count == 0))
+                {
+                    StateList pInherited = StateModify.GetSessionInherited(pUser.States);
+                    StateModify.SetOperation(pInherited, StateOperation.Set, true);
+                    ModifyItemStates(pClassRoom, pSession, pInherited, a_bSendUpdate);
+                }
                 if (a_Operation != StateOperation.Delete)
                     pSession.m_pUserList.AddUser(pUser);
                 if (IAmServer && a_bSendUpdate)
@@ -354,6 +361,18 @@ namespace STM
                     return ModifyClassRoomState(pClassRoom, a_pStateList, true);
                 if (pItem is Session)
                     return ModifySessionState(pClassRoom, (Session)pItem, a_pStateList, true);
+                if (pItem is User && ((User)pItem).Type == UserType.idRelay)
+                {
+                    // A relay is not in the classroom: its users there are modified
+                    bool bModified = false;
+                    for (int i = 0; pClassRoom != null && i < pClassRoom.m_pUserList.Count; i++)
+                    {
+                        IUser pUser = pClassRoom.m_pUserList.GetUserInterface(i);
+                        if (pItem.Equals(pUser.Parent))
+                            bModified |= ModifyUserState(pClassRoom, pUser, StateModify.GetCopyAll(a_pStateList), true);
+                    }
+                    return bModified;
+                }
                 return pItem is User && ModifyUserState(pClassRoom, (User)pItem, a_pStateList, true);
             }
         }
