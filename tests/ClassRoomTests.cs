@@ -89,12 +89,41 @@ namespace STM.Tests
         }
 
         [Fact]
-        public void JoiningAnUnknownClassroomCreatesIt()
+        public void JoinerIsSentTheExistingSessionsAndClassroomStates()
         {
-            Send(PacketType.COMMON, PacketCommand.JOIN_CLASSROOM, StateOperation.INSERT, null, "New", null);
-            m_pStudent.Expect(PacketType.DATABASE, PacketCommand.CLASSROOM);
-            Assert.NotNull(Utils.Database.GetClassRoomInterface("New"));
-            Assert.Equal(1, Utils.Database.GetClassRoomInterface("New").UserListInterface.Count);
+            Assert.True(m_pCommon.JoinClassRoom("Room", null));
+            IClassRoom pClassRoom = Utils.Database.GetClassRoomInterface("Room");
+            m_pCommon.SetState(pClassRoom, pClassRoom, PropertyBagOf("Lesson", 3));
+            m_pCommon.CreateSession(pClassRoom, "Group", SessionType.Local);
+
+            Send(PacketType.COMMON, PacketCommand.JOIN_CLASSROOM, StateOperation.INSERT, null, "Room", null);
+
+            Packet pSession = m_pStudent.Expect(PacketType.DATABASE, PacketCommand.CLASSROOM_SESSION);
+            Assert.Equal(StateOperation.CREATE, pSession.Operation);
+            Assert.Equal("Group", ((Session)pSession[1]).SessionId);
+            Assert.Equal(3, ((StateList)m_pStudent.Expect(PacketType.DATABASE, PacketCommand.CLASSROOM_STATE)[1]).GetProperty("Lesson"));
+        }
+
+        [Fact]
+        public void StudentsSeeOnlyTheStatesOfOthersThatAreVisibleToAll()
+        {
+            ClassRoom pClassRoom = Join();
+            using (Peer pOther = new Peer(m_pManager.Interface.CrossroadName))
+            {
+                pOther.Send(m_pServer, Stm.NewPacket(PacketClass.SERVER, PacketType.NONE, PacketCommand.LOGIN, StateOperation.ADD, UserType.idStudent, new VersionInfo()));
+                pOther.Send(m_pServer, Stm.NewPacket(PacketClass.SERVER, PacketType.COMMON, PacketCommand.JOIN_CLASSROOM, StateOperation.INSERT, "Room", null));
+                Stm.WaitUntil(() => pClassRoom.UserListInterface.Count == 3);
+                StateList pVisible = (StateList)Bag("Name", "Ann");
+                pVisible.GetState("Name").VisibleToAll = true;
+
+                m_pCommon.SetState(pClassRoom, StudentIn(pClassRoom), PropertyBagOf("Mark", 5));
+                Send(PacketType.COMMON, PacketCommand.MODIFYSTATE, StateOperation.INSERT, pClassRoom, m_pStudent.User.Simple, pVisible);
+
+                StateList pSeen = (StateList)pOther.Expect(PacketType.DATABASE, PacketCommand.USER_STATE)[2];
+                Assert.Equal("Ann", pSeen.GetProperty("Name"));
+                Assert.Null(pSeen.GetProperty("Mark"));
+                Assert.Equal(5, StudentIn(pClassRoom).StateListInterface.GetProperty("Mark"));
+            }
         }
 
         [Fact]
@@ -173,6 +202,13 @@ namespace STM.Tests
             m_pCommon.AddUserToSession(pClassRoom, pSession, StudentIn(pClassRoom));
             Assert.True(m_pCommon.SetState(pClassRoom, pSession, PropertyBagOf("Task", "read")));
             Assert.Equal("read", ((StateList)m_pStudent.Expect(PacketType.DATABASE, PacketCommand.SESSION_STATE)[2]).GetProperty("Task"));
+
+            Assert.True(Utils.Database.ModifyUserStates(pClassRoom, Bag("Quiet", true), false));
+            Assert.Equal(true, StudentIn(pClassRoom).StateListInterface.GetProperty("Quiet"));
+            Assert.Equal(true, pClassRoom.UserListInterface.GetUserInterface(Utils.Communication.Me).StateListInterface.GetProperty("Quiet"));
+            Assert.Equal(1, Utils.Database.HasState(StateModify.BuildFromString("Lesson")));
+            Assert.Equal(2, Utils.Database.HasState(StateModify.BuildFromString("Quiet")));
+            Assert.Equal(0, Utils.Database.HasState(StateModify.BuildFromString("Nothing")));
         }
 
         [Fact]
@@ -217,6 +253,17 @@ namespace STM.Tests
 
             Send(PacketType.COMMON, PacketCommand.JOIN_CLASSROOM, StateOperation.REMOVE, pClassRoom);
             Stm.WaitUntil(() => StudentIn(pClassRoom) == null && "yes".Equals(pClassRoom.StateListInterface.GetProperty("Left")));
+        }
+
+        [Fact]
+        public void ServiceUserWhoseServiceEndsLeavesTheClassroom()
+        {
+            ClassRoom pClassRoom = Join();
+            m_pCommon.SetState(pClassRoom, StudentIn(pClassRoom), PropertyBagOf(Names.Reserved._ServiceActive, true));
+
+            m_pCommon.RemoveState(pClassRoom, StudentIn(pClassRoom), PropertyBagOf(Names.Reserved._ServiceActive, null));
+
+            Assert.Null(StudentIn(pClassRoom));
         }
 
         [Fact]

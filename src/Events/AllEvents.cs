@@ -156,6 +156,8 @@ namespace STM.Events
 
             public void Add(object a_pEventDelegate, object[] a_Parameters)
             {
+                if (m_pQueue.IsAddingCompleted)
+                    return;
                 Interlocked.Increment(ref m_iPending);
                 m_pQueue.Add(new KeyValuePair<object, object[]>(a_pEventDelegate, a_Parameters));
             }

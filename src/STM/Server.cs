@@ -21,6 +21,7 @@ namespace STM
         private ClientLicenseHandler m_pLicenses;
         private Dictionary<User, List<string>> m_Licenses = new Dictionary<User, List<string>>();
         private Hashtable m_pReceivers = new Hashtable();
+        private ServiceLogic m_pServiceLogic;
 
         public Server(Object a_oLogger)
         {
@@ -30,6 +31,7 @@ namespace STM
 
             m_pLicenses = new ClientLicenseHandler();
             m_pLicenses.LicenseEvent += new ClientLicenseHandler.LicenseEventHandler(LicenseEvent);
+            m_pServiceLogic = new ServiceLogic(a_oLogger);
         }
 
         #region IServer
@@ -200,6 +202,8 @@ namespace STM
                     Utils.Database.StartRequestedModification(p.Sender);
                     Utils.Database.ModifyStates(pClassRoom, p[0] as IItem, p[1] as IStateList);
                     Utils.Database.EndRequestedModification();
+                    if (p[0] is IUser)
+                        m_pServiceLogic.ProcessCommand(pClassRoom, (IUser)p[0], p[1] as IStateList);
                     break;
                 case PacketCommand.LICENSE:
                     ProcessLicense(p[0] as string, bRemove);
@@ -379,6 +383,7 @@ namespace STM
             if (a_bDisposing)
             {
                 m_pLicenses.Dispose();
+                m_pServiceLogic.Dispose();
                 if (Utils.ServerInterface == this)
                     Utils.ServerInterface = null;
                 Utils.RemoveResource(this);
