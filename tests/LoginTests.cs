@@ -57,6 +57,9 @@ namespace STM.Tests
                     Assert.Equal(StateOperation.DEL, pLogout.Operation);
                     Assert.Equal(LoginStatus.Logged_Out, Utils.Communication.LoginStatus);
                     Assert.Null(Utils.Communication.StateManager);
+
+                    Assert.True(pManager.Interface.Disconnect());
+                    Stm.WaitUntil(() => !pManager.Interface.Connected);
                 }
                 finally
                 {
