@@ -27,7 +27,6 @@ namespace STM.Events
     {
         event Action<IClassRoom, StateOperation> eventClassRoomChanged;
         event Action<IClassRoom, ISession, StateOperation> eventClassRoomSessionChanged;
-        event Action<IClassRoom, IUser, StateOperation> eventClassRoomUserChanged;
         event Action<IClassRoomList> eventClassRoomListReceived;
         event Action<IClassRoom, IUserList> eventUserListReceived;
         event Action<IClassRoom, ISession, IUserList> eventSessionUserListReceived;
@@ -288,7 +287,6 @@ namespace STM.Events
         #region ICommonEvents
         public event Action<IClassRoom, StateOperation> eventClassRoomChanged;
         public event Action<IClassRoom, ISession, StateOperation> eventClassRoomSessionChanged;
-        public event Action<IClassRoom, IUser, StateOperation> eventClassRoomUserChanged;
         public event Action<IClassRoomList> eventClassRoomListReceived;
         public event Action<IClassRoom, IUserList> eventUserListReceived;
         public event Action<IClassRoom, ISession, IUserList> eventSessionUserListReceived;
@@ -301,7 +299,6 @@ namespace STM.Events
 
         public void RaiseClassRoomChanged(IClassRoom a_pClassRoom, StateOperation a_Operation) { Queue(eventClassRoomChanged, a_pClassRoom, a_Operation); }
         public void RaiseClassRoomSessionChanged(IClassRoom a_pClassRoom, ISession a_pSession, StateOperation a_Operation) { Queue(eventClassRoomSessionChanged, a_pClassRoom, a_pSession, a_Operation); }
-        public void RaiseClassRoomUserChanged(IClassRoom a_pClassRoom, IUser a_pUser, StateOperation a_Operation) { Queue(eventClassRoomUserChanged, a_pClassRoom, a_pUser, a_Operation); }
         public void RaiseClassRoomListReceived(IClassRoomList a_pList) { Queue(eventClassRoomListReceived, a_pList); }
         public void RaiseUserListReceived(IClassRoom a_pClassRoom, IUserList a_pList) { Queue(eventUserListReceived, a_pClassRoom, a_pList); }
         public void RaiseSessionUserListReceived(IClassRoom a_pClassRoom, ISession a_pSession, IUserList a_pList) { Queue(eventSessionUserListReceived, a_pClassRoom, a_pSession, a_pList); }
