@@ -1,5 +1,5 @@
 // Stand-in for the licence server client (Roundabout / Pridelio.Licensing). There is no licence
-// server here: the connection is never made, and every request that reaches it is refused.
+// server here: the connection is reported made, and every request that reaches it is refused.
 using System;
 using System.Collections.Generic;
 
@@ -93,9 +93,11 @@ namespace Roundabout
             return new ExtensionInterface();
         }
 
-        /// <summary>There is no licence server to reach: the client stays disconnected.</summary>
+        /// <summary>Stands in for the licence server at the address: reports a fresh connection.</summary>
         public void Connect(string a_strServerAddress)
         {
+            if (Connected != null)
+                Connected(false);
         }
 
         public void Disconnect()

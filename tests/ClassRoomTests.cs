@@ -9,7 +9,7 @@ namespace STM.Tests
     /// <summary>
     /// The teacher's STM runs the state manager; a peer plays a logged in student.
     /// </summary>
-    public class ClassRoomTests : IDisposable
+    public partial class ClassRoomTests : IDisposable
     {
         private readonly StateManager m_pManager;
         private readonly Peer m_pStudent;

@@ -22,6 +22,7 @@ namespace STM
         private Dictionary<User, List<string>> m_Licenses = new Dictionary<User, List<string>>();
         private Hashtable m_pReceivers = new Hashtable();
         private ServiceLogic m_pServiceLogic;
+        private int m_iRelayUsers;
 
         public Server(Object a_oLogger)
         {
@@ -32,6 +33,7 @@ namespace STM
             m_pLicenses = new ClientLicenseHandler();
             m_pLicenses.LicenseEvent += new ClientLicenseHandler.LicenseEventHandler(LicenseEvent);
             m_pServiceLogic = new ServiceLogic(a_oLogger);
+            m_pLicenses.Start(Environment.GetEnvironmentVariable("STM_LICENSE_SERVER") ?? "localhost");
         }
 
         #region IServer
@@ -48,6 +50,12 @@ namespace STM
                         break;
                     case PacketType.COMMON:
                         ProcessCommonCommand();
+                        break;
+                    case PacketType.SERVICE:
+                        ProcessServiceCommand();
+                        break;
+                    case PacketType.RELAY:
+                        ProcessRelayCommand();
                         break;
                     default:
                         break;
@@ -73,6 +81,7 @@ namespace STM
                 return Utils.Communication.SendToUser(m_pReceivedPacket.Sender, pPacket);
 
             bool bSent = Utils.Communication.SendToAll(pPacket);
+            Utils.Database.AddUser(Utils.Communication.Me);
             Utils.Communication.LoginStatus = LoginStatus.CONNECTED;
             return bSent;
         }
@@ -184,7 +193,7 @@ namespace STM
                     if (bRemove)
                         RemoveFromClassRoom(pClassRoom, p.Sender);
                     else
-                        JoinClassRoom(p[0] as string, p[1] as IStateList);
+                        JoinClassRoom(p.Sender, p[0] as string, p[1] as IStateList);
                     break;
                 case PacketCommand.CREATE_SESSION:
                     if (bRemove)
@@ -204,6 +213,12 @@ namespace STM
                     Utils.Database.EndRequestedModification();
                     if (p[0] is IUser)
                         m_pServiceLogic.ProcessCommand(pClassRoom, (IUser)p[0], p[1] as IStateList);
+                    break;
+                case PacketCommand.DELIVER_OBJECT:
+                    DeliverObject(pClassRoom, p[0] as IItem, PacketClass.GUI, PacketType.COMMON, (bool)p[2], p[0], p[1], p.Sender);
+                    break;
+                case PacketCommand.DELIVER_SERVICE_OBJECT:
+                    DeliverObject(pClassRoom, p[2] as IItem, PacketClass.CLIENT, PacketType.SERVICE, (bool)p[3], p[0], p[1], p.Sender, p[2]);
                     break;
                 case PacketCommand.LICENSE:
                     ProcessLicense(p[0] as string, bRemove);
@@ -297,9 +312,8 @@ namespace STM
         /// Adds the sender to the classroom (created when it does not exist) with its properties as
         /// its states, and sends it the classroom, its users, sessions and states.
         /// </summary>
-        private void JoinClassRoom(string a_strClassRoom, IStateList a_pProperties)
+        private void JoinClassRoom(User pJoiner, string a_strClassRoom, IStateList a_pProperties)
         {
-            User pJoiner = m_pReceivedPacket.Sender;
             if (a_strClassRoom == null)
                 return;
             if (Utils.Database.GetClassRoomInterface(a_strClassRoom) == null)
@@ -346,6 +360,122 @@ namespace STM
             IUser pUser = Utils.Database.GetItem(a_pClassRoom, a_pUser) as IUser;
             if (Utils.Database.ModifyClassRoomUser(a_pClassRoom, pUser, StateOperation.Delete))
                 Utils.Communication.SendClassRoomUpdateToUser(a_pClassRoom, pUser, StateOperation.DELETE);
+        }
+
+        /// <summary>
+        /// Forwards an object to the users of the destination, without the sender when asked, as
+        /// an OBJECT packet carrying the given data.
+        /// </summary>
+        private void DeliverObject(IClassRoom a_pClassRoom, IItem a_pDestination, PacketClass a_Class, PacketType a_Type, bool a_bRemoveSender, params object[] a_Data)
+        {
+            IUserList pUsers = Converting.ItemToUserList(a_pClassRoom, a_pDestination);
+            if (pUsers == null)
+                return;
+            if (a_bRemoveSender)
+                pUsers = pUsers.Subtract(m_pReceivedPacket.Sender);
+            Packet pPacket = NewReply(a_Type, PacketCommand.OBJECT, StateOperation.None);
+            pPacket.Class = a_Class;
+            pPacket.FromClassRoom = a_pClassRoom;
+            foreach (object data in a_Data)
+                pPacket.AddData(data);
+            Utils.Communication.SendToList(pUsers, pPacket);
+        }
+        #endregion
+
+        #region Services
+        private void ProcessServiceCommand()
+        {
+            Packet p = m_pReceivedPacket;
+            IClassRoom pClassRoom = Utils.Database.GetItem(null, p[1] as IClassRoom) as IClassRoom;
+            UserList pReceivers = p[0] is string ? m_pReceivers[p[0]] as UserList : null;
+            switch (p.Command)
+            {
+                case PacketCommand.OBJECT:
+                    Packet pPacket = NewReply(PacketType.SERVICE, PacketCommand.OBJECT, StateOperation.None);
+                    pPacket.FromClassRoom = p.FromClassRoom;
+                    pPacket.AddData(p[0]);
+                    pPacket.AddData(p[1]);
+                    pPacket.AddData(p.Sender);
+                    pPacket.AddData(null);
+                    if (pReceivers != null && pReceivers.Count != 0)
+                        Utils.Communication.SendToList(pReceivers, pPacket);
+                    else
+                    {
+                        pPacket.Command = PacketCommand.ERROR;
+                        Utils.Communication.SendToUser(p.Sender, pPacket);
+                    }
+                    break;
+                case PacketCommand.REGISTER_RECEIVER:
+                    if (pReceivers == null)
+                        m_pReceivers[p[0]] = pReceivers = new UserList();
+                    if (p.Operation == StateOperation.REMOVE)
+                        pReceivers.DeleteUser(p.Sender);
+                    else if (!pReceivers.Contains(p.Sender))
+                        pReceivers.AddUser(p.Sender);
+                    break;
+                case PacketCommand.MOVE_SERVICE:
+                    IUser pService = Utils.Database.GetUser(p[0] as IUser);
+                    if (pClassRoom == null || pService == null)
+                        break;
+                    if (p.Operation == StateOperation.REMOVE)
+                    {
+                        if (p[2] == null)
+                            RemoveFromClassRoom(pClassRoom, pService);
+                        else
+                            Utils.Database.ModifySessionUser(pClassRoom, p[2] as ISession, pService, StateOperation.Delete, true, false);
+                        break;
+                    }
+                    JoinClassRoom((User)pService, pClassRoom.Name, null);
+                    if (p[2] != null)
+                        Utils.Database.ModifySessionUser(pClassRoom, p[2] as ISession, pService, StateOperation.Set, true, false);
+                    break;
+                case PacketCommand.LIST_SERVICES:
+                    UserList pServices = new UserList();
+                    foreach (UserList pList in m_pReceivers.Values)
+                    {
+                        for (int i = 0; i < pList.Count; i++)
+                        {
+                            if (!pServices.Contains(pList.GetUserInterface(i)))
+                                pServices.AddUser(((User)pList.GetUserInterface(i)).ToSimple());
+                        }
+                    }
+                    pPacket = NewReply(PacketType.SERVICE, PacketCommand.LIST_SERVICES, StateOperation.GET);
+                    pPacket.AddData(pServices);
+                    Utils.Communication.SendToUser(p.Sender, pPacket);
+                    break;
+                default:
+                    break;
+            }
+        }
+        #endregion
+
+        #region Relay users
+        /// <summary>
+        /// Creates or removes a virtual user of the sending relay; the relay's users have no
+        /// workstation of their own, so they are numbered below zero.
+        /// </summary>
+        private void ProcessRelayCommand()
+        {
+            Packet p = m_pReceivedPacket;
+            User pUser;
+            if (p.Command != PacketCommand.CREATE_USER)
+                return;
+            if (p.Operation == StateOperation.SOP_ADD)
+            {
+                pUser = new User(p[1] as string ?? p.Sender.Domain, --m_iRelayUsers, (UserType)p[0], p.Sender.Info);
+                pUser.Parent = p.Sender.Simple;
+                Utils.Database.AddUser(pUser);
+            }
+            else
+            {
+                pUser = Utils.Database.GetUser(p[0] as IUser);
+                if (pUser == null || !p.Sender.Equals(pUser.Parent))
+                    return;
+                Utils.Database.RemoveUser(pUser);
+            }
+            Packet pPacket = NewReply(PacketType.RELAY, PacketCommand.CREATE_USER, p.Operation);
+            pPacket.AddData(pUser);
+            Utils.Communication.SendToUser(p.Sender, pPacket);
         }
         #endregion
 
