@@ -145,7 +145,11 @@ namespace CMCCommon
 
     public interface ICMCScreen
     {
+        void StartScreenTransfer(CMCPropertyBag a_pProperties);
         void StopScreenTransfer(CMCPropertyBag a_pProperties);
+        void SetScreenTransferProperties(CMCPropertyBag a_pProperties);
+        void StartThumbnailTransfer(CMCPropertyBag a_pProperties);
+        void StopThumbnailTransfer(CMCPropertyBag a_pProperties);
         void GetSingleSnapshot(object a_pClassRoom, object a_pUser, uint a_iWidth, uint a_iHeight);
         void StartScreenRecording(string a_strFile);
         void SaveScreenRecording(string a_strFile);
@@ -471,7 +475,18 @@ namespace CMC
 
         private static void Call(string a_strMethod, params object[] a_Args)
         {
-            Logger.LoggerClient.Log.LogInformation("CMC", a_strMethod + "(" + string.Join(", ", Array.ConvertAll(a_Args, a => a == null ? "null" : a.ToString())) + ")");
+            Logger.LoggerClient.Log.LogInformation("CMC", a_strMethod + "(" + string.Join(", ", Array.ConvertAll(a_Args, Text)) + ")");
+        }
+
+        private static string Text(object a_Arg)
+        {
+            IDictionary pTable = a_Arg as IDictionary;
+            if (pTable == null)
+                return a_Arg == null ? "null" : a_Arg.ToString();
+            List<string> items = new List<string>();
+            foreach (DictionaryEntry p in pTable)
+                items.Add(p.Key + "=" + Text(p.Value));
+            return "{" + string.Join(", ", items) + "}";
         }
 
         public void InitUtility(Form a_Form, CMCUtilityInfoBag a_pUtilities) { Call("InitUtility", a_Form, a_pUtilities); }
@@ -486,7 +501,11 @@ namespace CMC
         public void ApplyAudioProperties() { Call("Audio.ApplyAudioProperties"); }
         public void StopAudio(string a_strAddress) { Call("Audio.StopAudio", a_strAddress); }
 
+        public void StartScreenTransfer(CMCPropertyBag a_pProperties) { Call("Screen.StartScreenTransfer", a_pProperties); }
         public void StopScreenTransfer(CMCPropertyBag a_pProperties) { Call("Screen.StopScreenTransfer", a_pProperties); }
+        public void SetScreenTransferProperties(CMCPropertyBag a_pProperties) { Call("Screen.SetScreenTransferProperties", a_pProperties); }
+        public void StartThumbnailTransfer(CMCPropertyBag a_pProperties) { Call("Screen.StartThumbnailTransfer", a_pProperties); }
+        public void StopThumbnailTransfer(CMCPropertyBag a_pProperties) { Call("Screen.StopThumbnailTransfer", a_pProperties); }
         public void GetSingleSnapshot(object a_pClassRoom, object a_pUser, uint a_iWidth, uint a_iHeight) { Call("Screen.GetSingleSnapshot", a_pClassRoom, a_pUser, a_iWidth, a_iHeight); }
         public void StartScreenRecording(string a_strFile) { Call("Screen.StartScreenRecording", a_strFile); }
         public void SaveScreenRecording(string a_strFile) { Call("Screen.SaveScreenRecording", a_strFile); }
@@ -525,8 +544,8 @@ namespace CMC
         public void CMCImportDeviceAssociations(string a_strAssociations) { Call("Mixer.CMCImportDeviceAssociations", a_strAssociations); }
         public void CMCMixerUnMute() { Call("Mixer.CMCMixerUnMute"); }
 
-        public int ActivateMarker(CMCClient a_pClient) { Call("Marker.ActivateMarker", a_pClient); return 0; }
-        public int InactivateMarker(CMCClient a_pClient) { Call("Marker.InactivateMarker", a_pClient); return 0; }
+        public int ActivateMarker(CMCClient a_pClient) { Call("Marker.ActivateMarker", a_pClient); return 1; }
+        public int InactivateMarker(CMCClient a_pClient) { Call("Marker.InactivateMarker", a_pClient); return 1; }
         public void MarkerSetProperty(object a_pClassRoom, object a_Name, object a_Value) { Call("Marker.MarkerSetProperty", a_pClassRoom, a_Name, a_Value); }
         public void MarkerRemoveProperty(object a_pClassRoom, object a_Name) { Call("Marker.MarkerRemoveProperty", a_pClassRoom, a_Name); }
 

@@ -107,8 +107,8 @@ namespace STM.Tests
                 pJoin.FromRelayUser = pUser;
                 pRelay.Send(m_pServer, pJoin);
                 Assert.Equal("Room", ((ClassRoom)pRelay.Expect(PacketType.DATABASE, PacketCommand.CLASSROOM)[0]).Name);
-                Stm.WaitUntil(() => pClassRoom.UserListInterface.GetUserInterface(pUser) != null);
-                Assert.Equal("up", pClassRoom.UserListInterface.GetUserInterface(pUser).StateListInterface.GetProperty("Hand"));
+                Stm.WaitUntil(() => pClassRoom.UserListInterface.GetUserInterface(pUser) != null &&
+                    "up".Equals(pClassRoom.UserListInterface.GetUserInterface(pUser).StateListInterface.GetProperty("Hand")));
 
                 Assert.True(m_pCommon.SendObject(pClassRoom, pUser, "for the relay user"));
                 Assert.Equal(pUser, pRelay.Expect(PacketType.COMMON, PacketCommand.OBJECT)[0]);

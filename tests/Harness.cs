@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -84,6 +85,33 @@ namespace STM.Tests
         }
     }
 
+
+    /// <summary>
+    /// What the CMC stand-in logs (to standard output) while it is open: the device calls.
+    /// </summary>
+    internal class DeviceLog : IDisposable
+    {
+        private readonly TextWriter m_pOut = Console.Out;
+        private readonly StringWriter m_pLog = new StringWriter();
+        private readonly TextWriter m_pSync;
+
+        public DeviceLog()
+        {
+            m_pSync = TextWriter.Synchronized(m_pLog);
+            Console.SetOut(m_pSync);
+        }
+
+        /// <summary>Waits until the stand-in logs the call, arguments included.</summary>
+        public void Expect(string a_strCall)
+        {
+            Stm.WaitUntil(() => { lock (m_pSync) return m_pLog.ToString().Contains("CMC: " + a_strCall); });
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(m_pOut);
+        }
+    }
 
     internal static class Stm
     {

@@ -5,7 +5,8 @@ using STM.Objects;
 namespace STM
 {
     /// <summary>
-    /// Applies the local user's screen states: a screen transfer entry that is removed stops the transfer.
+    /// Applies the local user's screen states: Screen/(ScreenTransfer or Thumbnail)/(peer) entries,
+    /// with the transfer's properties, start, stop or change a transfer.
     /// </summary>
     internal class CMCScreen : IDisposable
     {
@@ -15,16 +16,29 @@ namespace STM
 
         public bool ProcessCommand(IClassRoom a_pClassRoom, IStateList a_pStateList)
         {
-            IStateList pTransfers = a_pStateList.GetStateListInterface((object)Names.Screen._Transfer);
-            for (int i = 0; pTransfers != null && i < pTransfers.Count; i++)
+            IStateList pScreen = ((IItem)Utils.Database.GetItem(a_pClassRoom, Utils.Communication.Me)).StateListInterface.GetStateListInterface(Names._Screen);
+            for (int i = 0; pScreen != null && i < a_pStateList.Count; i++)
             {
-                IStateList pEntry = pTransfers.GetStateListInterface(i);
-                if (pEntry.Operation != StateOperation.Delete)
-                    continue;
-                CMCCommon.CMCPropertyBag pBag = new CMCCommon.CMCPropertyBag();
-                pBag.CCMAdd(CMCCommon.CMCCommonDefs.CMC_SCREEN_IS_SERVER, new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(pEntry.GetProperty(CMCCommon.CMCCommonDefs.CMC_SCREEN_IS_SERVER))));
-                pBag.CCMAdd(CMCCommon.CMCCommonDefs.CMC_SCREEN_CONNECTION_IP, new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(pEntry.GetProperty(Names.Screen.Transfer.IP._This))));
-                Utils.Camelot.Screen.StopScreenTransfer(pBag);
+                IStateList pGroup = a_pStateList.GetStateListInterface(i);
+                bool bThumbnail = !Names.Screen._Transfer.Equals(pGroup.Type);
+                for (int j = 0; j < pGroup.Count; j++)
+                {
+                    IStateList pEntry = pGroup.GetStateListInterface(j);
+                    IStateList pStored = pScreen.GetStateListInterface(pGroup.Type).GetStateListInterface(pEntry.Type);
+                    CMCCommon.CMCPropertyBag pBag = new CMCCommon.CMCPropertyBag();
+                    for (int k = 0; k < pStored.Count; k++)
+                        pBag.CCMAdd(pStored.GetStateListInterface(k).Type.ToString(), new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(pStored.GetStateListInterface(k).Value)));
+                    if (pEntry.Operation == StateOperation.Set && bThumbnail)
+                        Utils.Camelot.Screen.StartThumbnailTransfer(pBag);
+                    else if (pEntry.Operation == StateOperation.Set)
+                        Utils.Camelot.Screen.StartScreenTransfer(pBag);
+                    else if (pEntry.Operation == StateOperation.Delete && bThumbnail)
+                        Utils.Camelot.Screen.StopThumbnailTransfer(pBag);
+                    else if (pEntry.Operation == StateOperation.Delete)
+                        Utils.Camelot.Screen.StopScreenTransfer(pBag);
+                    else
+                        Utils.Camelot.Screen.SetScreenTransferProperties(pBag);
+                }
             }
             return true;
         }
@@ -35,8 +49,8 @@ namespace STM
     }
 
     /// <summary>
-    /// Applies the local user's workstation states (locks and the like) as one utility property set;
-    /// a removed state is set to false.
+    /// Applies the local user's workstation states (locks, programs, documents, handouts) as one
+    /// utility property set, each changed state by its path; a removed state is set to false.
     /// </summary>
     internal class CMCWorkstation : IDisposable
     {
@@ -47,12 +61,21 @@ namespace STM
         public bool ProcessCommand(IClassRoom a_pClassRoom, IStateList a_pStateList)
         {
             PropertyBag pProperties = new PropertyBag();
+            AddChanged(a_pStateList, null, pProperties);
+            return Utils.Camelot.Workstation.CMCProcessUtilPropertySet(Converting.PropertyBagToCMC(pProperties), 3) == 0;
+        }
+
+        private static void AddChanged(IStateList a_pStateList, string a_strPath, PropertyBag a_pProperties)
+        {
             for (int i = 0; i < a_pStateList.Count; i++)
             {
                 IStateList pState = a_pStateList.GetStateListInterface(i);
-                pProperties.SetProperty(pState.Type.ToString(), pState.Operation == StateOperation.Delete ? false : pState.Value);
+                string strPath = a_strPath == null ? pState.Type.ToString() : Names.Concat(a_strPath, pState.Type.ToString());
+                if (pState.Count == 0)
+                    a_pProperties.SetProperty(strPath, pState.Operation == StateOperation.Delete ? false : pState.Value);
+                else
+                    AddChanged(pState, strPath, a_pProperties);
             }
-            return Utils.Camelot.Workstation.CMCProcessUtilPropertySet(Converting.PropertyBagToCMC(pProperties), 3) == 0;
         }
 
         public void Dispose()
@@ -61,29 +84,12 @@ namespace STM
     }
 
     /// <summary>
-    /// Applies the local user's webcam states: Webcam/(utility)/(destination) opens or closes
-    /// the webcam host or client utility.
+    /// Applies the local user's webcam states: Webcam/(utility)/(destination) opens, closes or sets
+    /// the properties of the webcam host or client, an external application utility.
     /// </summary>
-    internal class CMCWebcam : IDisposable
+    internal class CMCWebcam : CMCExtApp
     {
-        public bool ProcessCommand(IClassRoom a_pClassRoom, IStateList a_pStateList)
-        {
-            for (int i = 0; i < a_pStateList.Count; i++)
-            {
-                IStateList pUtility = a_pStateList.GetStateListInterface(i);
-                for (int j = 0; j < pUtility.Count; j++)
-                {
-                    IStateList pDestination = pUtility.GetStateListInterface(j);
-                    if (pDestination.Operation == StateOperation.Set)
-                        Utils.Camelot.ExtApp.ExternalAppStart(Convert.ToInt32(pUtility.Type), a_pClassRoom, pDestination.Type);
-                    else if (pDestination.Operation == StateOperation.Delete)
-                        Utils.Camelot.ExtApp.ExternalAppStop(Convert.ToInt32(pUtility.Type), a_pClassRoom, pDestination.Type);
-                }
-            }
-            return true;
-        }
-
-        public void Dispose()
+        public CMCWebcam() : base(null)
         {
         }
     }

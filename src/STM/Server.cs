@@ -14,7 +14,7 @@ namespace STM
     /// out each request on the master database (which pushes the changes to the clients) and
     /// answers the queries.
     /// </summary>
-    internal class Server : IServer, IDisposable
+    internal partial class Server : IServer, IDisposable
     {
         private Object m_oLogger;
         private Packet m_pReceivedPacket;
@@ -58,6 +58,7 @@ namespace STM
                         ProcessRelayCommand();
                         break;
                     default:
+                        ProcessUtilityCommand();
                         break;
                 }
             }
