@@ -409,6 +409,7 @@ namespace CMC
     public delegate int CMCOnFileUtilStartTransfer(FileUtility.IFileTransfer a_Transfer);
     public delegate int CMCOnFileUtilFolderUpdated(object a_Classroom, object a_Sender, string a_strPath, bool a_bIsShare);
     public delegate int CMCOnApplicationBlocked(string a_strApplication);
+    public delegate int CMCOnApplicationStarted(CMCClientAddress a_Client, CMCApplicationInfo a_Info);
     public delegate int CMCOnApplicationClosed(CMCClientAddress a_Client, CMCApplicationInfo a_Info);
     public delegate int CMCOnDocumentClosed(CMCClientAddress a_Client, string a_strDocument);
     public delegate int CMCOnMarkerClosed();
@@ -448,6 +449,7 @@ namespace CMC
         public CMCOnFileUtilStartTransfer m_eFileUtilStartTransfer;
         public CMCOnFileUtilFolderUpdated m_eFileUtilFolderUpdated;
         public CMCOnApplicationBlocked m_eApplicationBlocked;
+        public CMCOnApplicationStarted m_eApplicationStarted;
         public CMCOnApplicationClosed m_eApplicationClosed;
         public CMCOnDocumentClosed m_eDocumentClosed;
         public CMCOnMarkerClosed m_eMarkerClosed;

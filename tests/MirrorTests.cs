@@ -8,7 +8,7 @@ namespace STM.Tests
     /// <summary>
     /// The student's STM mirrors what a peer playing the state manager pushes to it.
     /// </summary>
-    public class MirrorTests : IDisposable
+    public partial class MirrorTests : IDisposable
     {
         private readonly Peer m_pServer;
         private readonly StateManager m_pManager;

@@ -379,6 +379,7 @@ namespace STM
 			Utils.m_pCMC.m_eFileUtilFolderUpdated		= new CMC.CMCOnFileUtilFolderUpdated( CMCFileUtilFolderUpdated );
 
 			Utils.m_pCMC.m_eApplicationBlocked			= new CMC.CMCOnApplicationBlocked( CMCApplicationBlocked );
+			Utils.m_pCMC.m_eApplicationStarted			= new CMC.CMCOnApplicationStarted( CMCApplicationStarted );
 			Utils.m_pCMC.m_eApplicationClosed			= new CMC.CMCOnApplicationClosed( CMCApplicationClosed );
 			Utils.m_pCMC.m_eDocumentClosed				= new CMC.CMCOnDocumentClosed( CMCDocumentClosed );
 			Utils.m_pCMC.m_eMarkerClosed				= new CMC.CMCOnMarkerClosed( CMCMarkerClosed );
