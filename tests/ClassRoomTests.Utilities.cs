@@ -52,10 +52,11 @@ namespace STM.Tests
             {
                 Assert.True(m_pManager.ScreenOperations.StartScreenTransfer(pClassRoom, pTeacher, StudentIn(pClassRoom), PropertyBagOf("Quality", "high"), null));
                 pDevice.Expect("Screen.StartScreenTransfer({Quality=high, IP=239.255.0.1, ScreenIsServer=True})");
-                StateList pViewer = (StateList)StudentStates(Names._Screen).GetState(Names.Screen._Transfer).GetStateListInterface(0);
+                StateList pViewer = (StateList)StudentStates(Names._Screen).GetStateListInterface(0);
                 Assert.Equal(pTeacher, pViewer.Type);
                 Assert.Equal("False", pViewer.GetProperty(CMCCommon.CMCCommonDefs.CMC_SCREEN_IS_SERVER));
                 Assert.True(m_pManager.ScreenOperations.StopScreenTransfer(pClassRoom, pTeacher, StudentIn(pClassRoom)));
+                pDevice.Expect("Screen.StopScreenTransfer({ScreenIsServer=True, ScreenConnectionIP=239.255.0.1})");
                 pDevice.Expect("Screen.StopScreenTransfer({Quality=high, IP=239.255.0.1, ScreenIsServer=True})");
 
                 Assert.True(m_pManager.ScreenOperations.StartThumbnailTransfer(pClassRoom, StudentIn(pClassRoom), pTeacher));

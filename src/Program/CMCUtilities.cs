@@ -5,8 +5,8 @@ using STM.Objects;
 namespace STM
 {
     /// <summary>
-    /// Applies the local user's screen states: Screen/(ScreenTransfer or Thumbnail)/(peer) entries,
-    /// with the transfer's properties, start, stop or change a transfer.
+    /// Applies the local user's screen states: Screen/(peer) transfer and Screen/Thumbnail/(peer)
+    /// thumbnail entries, with the transfer's properties, start, stop or change a transfer.
     /// </summary>
     internal class CMCScreen : IDisposable
     {
@@ -19,28 +19,35 @@ namespace STM
             IStateList pScreen = ((IItem)Utils.Database.GetItem(a_pClassRoom, Utils.Communication.Me)).StateListInterface.GetStateListInterface(Names._Screen);
             for (int i = 0; pScreen != null && i < a_pStateList.Count; i++)
             {
-                IStateList pGroup = a_pStateList.GetStateListInterface(i);
-                bool bThumbnail = !Names.Screen._Transfer.Equals(pGroup.Type);
-                for (int j = 0; j < pGroup.Count; j++)
-                {
-                    IStateList pEntry = pGroup.GetStateListInterface(j);
-                    IStateList pStored = pScreen.GetStateListInterface(pGroup.Type).GetStateListInterface(pEntry.Type);
-                    CMCCommon.CMCPropertyBag pBag = new CMCCommon.CMCPropertyBag();
-                    for (int k = 0; k < pStored.Count; k++)
-                        pBag.CCMAdd(pStored.GetStateListInterface(k).Type.ToString(), new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(pStored.GetStateListInterface(k).Value)));
-                    if (pEntry.Operation == StateOperation.Set && bThumbnail)
-                        Utils.Camelot.Screen.StartThumbnailTransfer(pBag);
-                    else if (pEntry.Operation == StateOperation.Set)
-                        Utils.Camelot.Screen.StartScreenTransfer(pBag);
-                    else if (pEntry.Operation == StateOperation.Delete && bThumbnail)
-                        Utils.Camelot.Screen.StopThumbnailTransfer(pBag);
-                    else if (pEntry.Operation == StateOperation.Delete)
-                        Utils.Camelot.Screen.StopScreenTransfer(pBag);
-                    else
-                        Utils.Camelot.Screen.SetScreenTransferProperties(pBag);
-                }
+                IStateList pEntry = a_pStateList.GetStateListInterface(i);
+                IStateList pStored = pScreen.GetStateListInterface(pEntry.Type);
+                bool bThumbnails = Names.Screen._Thumbnail.Equals(pEntry.Type);
+                if (!bThumbnails)
+                    Apply(pEntry, pStored, false);
+                for (int j = 0; bThumbnails && j < pEntry.Count; j++)
+                    Apply(pEntry.GetStateListInterface(j), pStored.GetStateListInterface(pEntry.GetStateListInterface(j).Type), true);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Starts, stops or changes the transfer with all the properties that it holds.
+        /// </summary>
+        private static void Apply(IStateList a_pEntry, IStateList a_pStored, bool a_bThumbnail)
+        {
+            CMCCommon.CMCPropertyBag pBag = new CMCCommon.CMCPropertyBag();
+            for (int k = 0; k < a_pStored.Count; k++)
+                pBag.CCMAdd(a_pStored.GetStateListInterface(k).Type.ToString(), new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(a_pStored.GetStateListInterface(k).Value)));
+            if (a_pEntry.Operation == StateOperation.Set && a_bThumbnail)
+                Utils.Camelot.Screen.StartThumbnailTransfer(pBag);
+            else if (a_pEntry.Operation == StateOperation.Set)
+                Utils.Camelot.Screen.StartScreenTransfer(pBag);
+            else if (a_pEntry.Operation == StateOperation.Delete && a_bThumbnail)
+                Utils.Camelot.Screen.StopThumbnailTransfer(pBag);
+            else if (a_pEntry.Operation == StateOperation.Delete)
+                Utils.Camelot.Screen.StopScreenTransfer(pBag);
+            else
+                Utils.Camelot.Screen.SetScreenTransferProperties(pBag);
         }
 
         public void Dispose()

@@ -92,7 +92,9 @@ namespace STM
 
         public static class Screen
         {
-            public const string _Transfer = "ScreenTransfer";
+            /// <summary>The transfers are the entries of the screen state itself.</summary>
+            public const string _Transfer = Names._Screen;
+            public const string _Thumbnail = "Thumbnail";
 
             public static class Transfer
             {

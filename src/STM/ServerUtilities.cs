@@ -13,7 +13,6 @@ namespace STM
     /// </summary>
     internal partial class Server
     {
-        private const string THUMBNAIL = "Thumbnail";
         private int m_iAddresses;
 
         private void ProcessUtilityCommand()
@@ -175,8 +174,8 @@ namespace STM
 
         #region Screen
         /// <summary>
-        /// Screen/(ScreenTransfer or Thumbnail)/(peer) on the users of both ends, with the transfer's
-        /// address and which end serves it.
+        /// Screen/(peer) for a transfer, Screen/Thumbnail/(peer) for a thumbnail, on the users of both
+        /// ends, with the transfer's address and which end serves it.
         /// </summary>
         private void ProcessScreenCommand(IClassRoom a_pClassRoom, IItem a_pSource, IItem a_pDestination)
         {
@@ -185,15 +184,15 @@ namespace STM
             {
                 case PacketCommand.SCREENTRANSFER:
                 case PacketCommand.THUMBNAIL:
-                    string strGroup = p.Command == PacketCommand.THUMBNAIL ? THUMBNAIL : Names.Screen._Transfer;
+                    string strGroup = p.Command == PacketCommand.THUMBNAIL ? Names.Screen._Thumbnail : null;
                     ScreenPair(a_pClassRoom, strGroup, a_pSource, a_pDestination, p.Operation, p[2] as IPropertyBag, p.Command == PacketCommand.THUMBNAIL ? null : p[3] as IPropertyBag);
                     break;
                 case PacketCommand.SCREENTRANSFER_CHANGE:
-                    ScreenPair(a_pClassRoom, Names.Screen._Transfer, a_pSource, a_pDestination, StateOperation.Delete, null, null);
-                    ScreenPair(a_pClassRoom, Names.Screen._Transfer, p[4] as IItem, a_pDestination, StateOperation.Set, p[2] as IPropertyBag, p[3] as IPropertyBag);
+                    ScreenPair(a_pClassRoom, null, a_pSource, a_pDestination, StateOperation.Delete, null, null);
+                    ScreenPair(a_pClassRoom, null, p[4] as IItem, a_pDestination, StateOperation.Set, p[2] as IPropertyBag, p[3] as IPropertyBag);
                     break;
                 case PacketCommand.PROPERTIES:
-                    ScreenPair(a_pClassRoom, THUMBNAIL, a_pSource, a_pDestination, StateOperation.None, p[2] as IPropertyBag, p[2] as IPropertyBag);
+                    ScreenPair(a_pClassRoom, Names.Screen._Thumbnail, a_pSource, a_pDestination, StateOperation.None, p[2] as IPropertyBag, p[2] as IPropertyBag);
                     break;
                 default:
                     break;
