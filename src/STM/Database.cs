@@ -126,37 +126,21 @@ namespace STM
                 int iFound = 0;
                 foreach (ClassRoom pClassRoom in m_pClassRooms.m_pClassRooms)
                 {
-                    if (Holds(pClassRoom.States, a_FindState))
+                    if (StateModify.HasState(pClassRoom.States, a_FindState))
                         return 1;
                     foreach (Session pSession in pClassRoom.m_pSessions.m_pSessions)
                     {
-                        if (Holds(pSession.States, a_FindState))
+                        if (StateModify.HasState(pSession.States, a_FindState))
                             return 1;
                     }
                     for (int i = 0; i < pClassRoom.m_pUserList.Count; i++)
                     {
-                        if (Holds(pClassRoom.m_pUserList.GetUserInterface(i).StateListInterface, a_FindState))
+                        if (StateModify.HasState(pClassRoom.m_pUserList.GetUserInterface(i).StateListInterface, a_FindState))
                             iFound = 2;
                     }
                 }
                 return iFound;
             }
-        }
-
-        /// <summary>
-        /// True when the states hold the one looked for and it is not being removed.
-        /// </summary>
-        private static bool Holds(IStateList a_pStates, IStateList a_FindState)
-        {
-            IStateList pState = a_FindState.Root ? a_pStates : a_pStates.GetStateListInterface(a_FindState.Type);
-            if (pState == null || pState.Operation == StateOperation.Delete)
-                return false;
-            for (int i = 0; i < a_FindState.Count; i++)
-            {
-                if (!Holds(pState, a_FindState.GetStateListInterface(i)))
-                    return false;
-            }
-            return true;
         }
 
         #region Classrooms, sessions and their users

@@ -898,7 +898,7 @@ namespace STM
 				else
 				{
 					IStateList temp = a_Orig.GetStateListInterface(a_Compare.Type);
-					if (temp == null)
+					if (temp == null || temp.Operation == StateOperation.Delete)
 						return false;
 
 					int cnt = a_Compare.Count;
