@@ -32,8 +32,11 @@ namespace STM
                     ProcessWorkstationCommand(pClassRoom, op);
                     break;
                 case PacketType.EXT_APP:
-                    ModifyUsers(pClassRoom, p[0] as IItem, Tree(op, p[2] as IPropertyBag, null, Names._ExternalApp, (int)p[1], p[0],
-                        p.Command == PacketCommand.EXTERNAL_APP_START && op == StateOperation.Set ? Names.ExternalApp._StartTime : null));
+                    PropertyBag pApplication = new PropertyBag();
+                    pApplication.Add(p[2] as IPropertyBag);
+                    if (p.Command == PacketCommand.EXTERNAL_APP_START && op == StateOperation.Set)
+                        pApplication.SetProperty(Names.ExternalApp._StartTime, DateTime.Now.Ticks);
+                    ModifyUsers(pClassRoom, p[0] as IItem, Tree(op, pApplication, null, Names._ExternalApp, (int)p[1], p[0]));
                     break;
                 case PacketType.WEBCAM:
                     ModifyUsers(pClassRoom, p[0] as IItem, Tree(op, p[2] as IPropertyBag, null, Names._Webcam, (int)p[1], p[0]));
@@ -55,8 +58,7 @@ namespace STM
 
         /// <summary>
         /// A state tree: the path's nodes under a root, the value and the properties on the last
-        /// node (a path part that is null is left out; the start time part gets the time now),
-        /// every node inherited and with the operation.
+        /// node (a path part that is null is left out), every node inherited and with the operation.
         /// </summary>
         private static StateList Tree(StateOperation a_Operation, IPropertyBag a_pProperties, object a_Value, params object[] a_Path)
         {
@@ -68,10 +70,7 @@ namespace STM
                     continue;
                 StateList pChild = new StateList(type);
                 pNode.List.Add(pChild);
-                if (Names.ExternalApp._StartTime.Equals(type))
-                    pChild.Value = DateTime.Now.Ticks;
-                else
-                    pNode = pChild;
+                pNode = pChild;
             }
             pNode.Value = a_Value;
             if (a_pProperties != null)
