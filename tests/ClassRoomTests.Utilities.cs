@@ -37,7 +37,8 @@ namespace STM.Tests
                 Assert.True(m_pManager.WorkstationOperations.ExecuteProgram(pClassRoom, Utils.Communication.Me, "notepad", null));
                 pDevice.Expect("Workstation.CMCProcessUtilPropertySet({PROGRAM/notepad/ProgramState=Started}, 3)");
                 Assert.True(m_pManager.WorkstationOperations.EndProgram(pClassRoom, Utils.Communication.Me, "notepad", null));
-                pDevice.Expect("Workstation.CMCProcessUtilPropertySet({PROGRAM/notepad/ProgramState=False}, 3)");
+                pDevice.Expect("Workstation.CMCProcessUtilPropertySet({PROGRAM/notepad/ProgramState=Closed}, 3)");
+                Assert.Null(((StateList)((IItem)Utils.Database.GetItem(pClassRoom, Utils.Communication.Me)).StateListInterface).GetState(Names.Concat(Names._Workstation, "PROGRAM/notepad")));
             }
             Assert.False(m_pManager.WorkstationOperations.LockKeyboard(null, pClassRoom));
             Assert.False(m_pManager.WorkstationOperations.ExecuteProgram(pClassRoom, pClassRoom, null, null));
@@ -51,20 +52,20 @@ namespace STM.Tests
             using (DeviceLog pDevice = new DeviceLog())
             {
                 Assert.True(m_pManager.ScreenOperations.StartScreenTransfer(pClassRoom, pTeacher, StudentIn(pClassRoom), PropertyBagOf("Quality", "high"), null));
-                pDevice.Expect("Screen.StartScreenTransfer({Quality=high, IP=239.255.0.1, ScreenIsServer=True})");
+                pDevice.Expect("Screen.StartScreenTransfer({Quality=high, ScreenConnectionIP=239.255.0.1, ScreenIsServer=True})");
                 StateList pViewer = (StateList)StudentStates(Names._Screen).GetStateListInterface(0);
                 Assert.Equal(pTeacher, pViewer.Type);
                 Assert.Equal("False", pViewer.GetProperty(CMCCommon.CMCCommonDefs.CMC_SCREEN_IS_SERVER));
                 Assert.True(m_pManager.ScreenOperations.StopScreenTransfer(pClassRoom, pTeacher, StudentIn(pClassRoom)));
                 pDevice.Expect("Screen.StopScreenTransfer({ScreenIsServer=True, ScreenConnectionIP=239.255.0.1})");
-                pDevice.Expect("Screen.StopScreenTransfer({Quality=high, IP=239.255.0.1, ScreenIsServer=True})");
+                pDevice.Expect("Screen.StopScreenTransfer({Quality=high, ScreenConnectionIP=239.255.0.1, ScreenIsServer=True})");
 
                 Assert.True(m_pManager.ScreenOperations.StartThumbnailTransfer(pClassRoom, StudentIn(pClassRoom), pTeacher));
-                pDevice.Expect("Screen.StartThumbnailTransfer({IP=239.255.0.2, ScreenIsServer=False})");
+                pDevice.Expect("Screen.StartThumbnailTransfer({ScreenConnectionIP=239.255.0.2, ScreenIsServer=False})");
                 m_pManager.ScreenOperations.SetThumbnailProperties(pClassRoom, StudentIn(pClassRoom), pTeacher, PropertyBagOf("Width", 160), UtilPropertySetType.USER_PROPERTYSET);
-                pDevice.Expect("Screen.SetScreenTransferProperties({IP=239.255.0.2, ScreenIsServer=False, Width=160})");
+                pDevice.Expect("Screen.SetScreenTransferProperties({ScreenConnectionIP=239.255.0.2, ScreenIsServer=False, Width=160})");
                 Assert.True(m_pManager.ScreenOperations.StopThumbnailTransfer(pClassRoom, StudentIn(pClassRoom), pTeacher));
-                pDevice.Expect("Screen.StopThumbnailTransfer({IP=239.255.0.2");
+                pDevice.Expect("Screen.StopThumbnailTransfer({ScreenConnectionIP=239.255.0.2");
             }
             Assert.False(m_pManager.ScreenOperations.StartScreenTransfer(null, pTeacher, pClassRoom, null, null));
         }

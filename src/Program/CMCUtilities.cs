@@ -7,6 +7,7 @@ namespace STM
     /// <summary>
     /// Applies the local user's screen states: Screen/(peer) transfer and Screen/Thumbnail/(peer)
     /// thumbnail entries, with the transfer's properties, start, stop or change a transfer.
+    /// The transfer's address, stored as IP, reaches the device as its connection IP.
     /// </summary>
     internal class CMCScreen : IDisposable
     {
@@ -37,7 +38,10 @@ namespace STM
         {
             CMCCommon.CMCPropertyBag pBag = new CMCCommon.CMCPropertyBag();
             for (int k = 0; k < a_pStored.Count; k++)
-                pBag.CCMAdd(a_pStored.GetStateListInterface(k).Type.ToString(), new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(a_pStored.GetStateListInterface(k).Value)));
+            {
+                string strName = a_pStored.GetStateListInterface(k).Type.ToString();
+                pBag.CCMAdd(Names.Screen.Transfer.IP._This.Equals(strName) ? CMCCommon.CMCCommonDefs.CMC_SCREEN_CONNECTION_IP : strName, new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(a_pStored.GetStateListInterface(k).Value)));
+            }
             if (a_pEntry.Operation == StateOperation.Set && a_bThumbnail)
                 Utils.Camelot.Screen.StartThumbnailTransfer(pBag);
             else if (a_pEntry.Operation == StateOperation.Set)
@@ -57,7 +61,8 @@ namespace STM
 
     /// <summary>
     /// Applies the local user's workstation states (locks, programs, documents, handouts) as one
-    /// utility property set, each changed state by its path; a removed state is set to false.
+    /// utility property set, each changed state by its path; a removed state is set to false, a
+    /// removed program's state to Closed.
     /// </summary>
     internal class CMCWorkstation : IDisposable
     {
@@ -79,7 +84,7 @@ namespace STM
                 IStateList pState = a_pStateList.GetStateListInterface(i);
                 string strPath = a_strPath == null ? pState.Type.ToString() : Names.Concat(a_strPath, pState.Type.ToString());
                 if (pState.Count == 0)
-                    a_pProperties.SetProperty(strPath, pState.Operation == StateOperation.Delete ? false : pState.Value);
+                    a_pProperties.SetProperty(strPath, pState.Operation != StateOperation.Delete ? pState.Value : CMCCommon.CMCCommonDefs.RROBJ_PRGCTRL_PROP_PROGSTATE.Equals(pState.Type) ? (object)CMCCommon.CMCCommonDefs.RROBJ_PRGSTATE_NAME_CLOSED : false);
                 else
                     AddChanged(pState, strPath, a_pProperties);
             }
