@@ -39,8 +39,9 @@ namespace STM
             CMCCommon.CMCPropertyBag pBag = new CMCCommon.CMCPropertyBag();
             for (int k = 0; k < a_pStored.Count; k++)
             {
-                string strName = a_pStored.GetStateListInterface(k).Type.ToString();
-                pBag.CCMAdd(Names.Screen.Transfer.IP._This.Equals(strName) ? CMCCommon.CMCCommonDefs.CMC_SCREEN_CONNECTION_IP : strName, new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(a_pStored.GetStateListInterface(k).Value)));
+                IStateList pProperty = a_pStored.GetStateListInterface(k);
+                string strName = Names.Screen.Transfer.IP._This.Equals(pProperty.Type) ? CMCCommon.CMCCommonDefs.CMC_SCREEN_CONNECTION_IP : pProperty.Type.ToString();
+                pBag.CCMAdd(strName, new CMCCommon.CMCPropertyValue(CMCCommon.etPropValueType.VALUE, Convert.ToString(pProperty.Value)));
             }
             if (a_pEntry.Operation == StateOperation.Set && a_bThumbnail)
                 Utils.Camelot.Screen.StartThumbnailTransfer(pBag);
