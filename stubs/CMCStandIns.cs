@@ -24,6 +24,7 @@ namespace CMCCommon
         public const string RROBJ_PRGSTATE_NAME_CLOSED = "Closed";
         public const string RROBJ_DOCCTRL_PROP_DOCSTATE = "DocumentState";
         public const string RROBJ_DOCSTATE_NAME_OPENED = "Opened";
+        public const string RROBJ_DOCSTATE_NAME_CLOSED = "Closed";
         public const string RROBJ_WKSCTRL_PROP_LOCKED = "Locked";
         public const string RROBJ_WKSCTRL_PROP_KEYBOARDLOCKED = "KeyboardLocked";
         public const string RROBJ_WKSCTRL_PROP_MOUSELOCKED = "MouseLocked";

@@ -117,6 +117,8 @@ namespace STM.Tests
                 Assert.Equal(StateOperation.DEL, pRelay.Expect(PacketType.RELAY, PacketCommand.CREATE_USER).Operation);
                 Assert.Null(pClassRoom.UserListInterface.GetUserInterface(pUser));
             }
+            Assert.ThrowsAny<Exception>(() => m_pManager.RelayOperations.StartUserOperation(Utils.Communication.Me));
+            Assert.True(System.Threading.Tasks.Task.Run(() => Assert.ThrowsAny<Exception>(() => m_pManager.RelayOperations.StartUserOperation(Utils.Communication.Me))).Wait(2000));
         }
 
         private static byte[] Serialized(object a_Object)

@@ -39,6 +39,10 @@ namespace STM.Tests
                 Assert.True(m_pManager.WorkstationOperations.EndProgram(pClassRoom, Utils.Communication.Me, "notepad", null));
                 pDevice.Expect("Workstation.CMCProcessUtilPropertySet({PROGRAM/notepad/ProgramState=Closed}, 3)");
                 Assert.Null(((StateList)((IItem)Utils.Database.GetItem(pClassRoom, Utils.Communication.Me)).StateListInterface).GetState(Names.Concat(Names._Workstation, "PROGRAM/notepad")));
+                Assert.True(m_pManager.WorkstationOperations.OpenDocument(pClassRoom, Utils.Communication.Me, "notes", null));
+                pDevice.Expect("Workstation.CMCProcessUtilPropertySet({DOCUMENT/notes/DocumentState=Opened}, 3)");
+                Assert.True(m_pManager.WorkstationOperations.CloseFile(pClassRoom, Utils.Communication.Me, "notes", FileOpenType.DOCUMENT));
+                pDevice.Expect("Workstation.CMCProcessUtilPropertySet({DOCUMENT/notes/DocumentState=Closed}, 3)");
             }
             Assert.False(m_pManager.WorkstationOperations.LockKeyboard(null, pClassRoom));
             Assert.False(m_pManager.WorkstationOperations.ExecuteProgram(pClassRoom, pClassRoom, null, null));
@@ -75,6 +79,7 @@ namespace STM.Tests
         {
             ClassRoom pClassRoom = Join();
             IUser pTeacher = Utils.Communication.Me;
+            typeof(Server).GetField("m_iAddresses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Utils.ServerInterface, 65535);
             using (DeviceLog pDevice = new DeviceLog())
             {
                 m_pManager.AudioOperations.Discuss(pClassRoom, pTeacher, StudentIn(pClassRoom), PropertyBagOf("Volume", 5));
@@ -82,6 +87,10 @@ namespace STM.Tests
                 pDevice.Expect("Audio.StartAudio(239.255.0.1)");
                 StateList pAudio = StudentStates(Names._Audio);
                 Assert.Equal(pTeacher, pAudio.GetState("239.255.0.1").Value);
+                string strFrom = null, strTo = null;
+                User pWithoutStates = (User)StudentIn(pClassRoom).Simple;
+                pWithoutStates.States = null;
+                Assert.False(CMCAudio.GetAddress(pClassRoom.UserListInterface.GetUserInterface(pTeacher), pWithoutStates, ref strFrom, ref strTo, StateOperation.Set, AudioMode.Unicast));
                 m_pManager.AudioOperations.SetProperties(pClassRoom, pTeacher, StudentIn(pClassRoom), PropertyBagOf("Volume", 7), UtilPropertySetType.USER_PROPERTYSET);
                 pDevice.Expect("Audio.SetAudioProperty(239.255.0.1, Volume, 7)");
                 pDevice.Expect("Audio.ApplyAudioProperties()");

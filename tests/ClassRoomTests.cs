@@ -244,12 +244,15 @@ namespace STM.Tests
 
             StateList pQuiz = new StateList("Quiz");
             StateEvents.AddEvent(pQuiz, Names.Events._OnDelete, Names.Events._User, (StateList)Bag("Done", true), StateOperation.Set);
+            StateEvents.AddEvent(pQuiz, Names.Events._OnDelete, Names.Events._Classroom, (StateList)Bag("Over", true), StateOperation.Set);
             StateList pRoot = new StateList(Names._Root);
             pRoot.List.Add(pQuiz);
             Send(PacketType.COMMON, PacketCommand.MODIFYSTATE, StateOperation.INSERT, pClassRoom, m_pStudent.User.Simple, pRoot);
             Stm.WaitUntil(() => StudentIn(pClassRoom).StateListInterface.GetStateInterface("Quiz") != null);
             m_pCommon.RemoveState(pClassRoom, StudentIn(pClassRoom), StateModify.BuildFromString("Quiz"));
             Assert.Equal(true, StudentIn(pClassRoom).StateListInterface.GetProperty("Done"));
+            Assert.Null(StudentIn(pClassRoom).StateListInterface.GetProperty("Over"));
+            Assert.Equal(true, pClassRoom.StateListInterface.GetProperty("Over"));
 
             Send(PacketType.COMMON, PacketCommand.JOIN_CLASSROOM, StateOperation.REMOVE, pClassRoom);
             Stm.WaitUntil(() => StudentIn(pClassRoom) == null && "yes".Equals(pClassRoom.StateListInterface.GetProperty("Left")));

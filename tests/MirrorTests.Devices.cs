@@ -66,6 +66,10 @@ namespace STM.Tests
                 pEventCall.List.Add(StateModify.BuildFromString(Names.Concat(Names._Player, Names.Player._EventCall), TEventCall.Play));
                 Push(PacketType.DATABASE, PacketCommand.USER_STATE, StateOperation.None, pClassRoom, m_pMe, pEventCall);
                 pDevice.Expect("Player.CMCPlayerEventCall(Play, 0)");
+                Push(PacketType.DATABASE, PacketCommand.USER_STATE, StateOperation.None, pClassRoom.Simple, m_pMe.ToSimple(), Root(Names.Concat(Names._Player, "5"), 10, StateOperation.Set));
+                pDevice.Expect("Player.CMCPlayerSetPropertyInt(5, 10, 0)");
+                Push(PacketType.DATABASE, PacketCommand.USER_STATE, StateOperation.None, pClassRoom.Simple, m_pMe.ToSimple(), Root(Names.Concat(Names._Player, "5"), null, StateOperation.Delete));
+                pDevice.Expect("Player.CMCPlayerSetPropertyInt(5, 0, 0)");
             }
 
             Push(PacketType.WORKSTATION, PacketCommand.APPLIST, StateOperation.GET);
@@ -88,6 +92,9 @@ namespace STM.Tests
             object method = null;
             ((IPropertyBag)m_pServer.Expect(PacketType.WORKSTATION, PacketCommand.SHUTDOWNCOMMAND)[0]).Get(0, ref strName, ref method);
             Assert.Equal(CMCCommonDefs.RROBJ_WKSEXITMETHOD_NAME_LOGOFF, method);
+            Assert.True(m_pManager.WorkstationOperations.CloseFile(pClassRoom, m_pServer.User, "notes", FileOpenType.DOCUMENT));
+            ((IPropertyBag)m_pServer.Expect(PacketType.WORKSTATION, PacketCommand.DOCUMENT)[2]).Get(0, ref strName, ref method);
+            Assert.Equal(CMCCommonDefs.RROBJ_DOCSTATE_NAME_CLOSED, method);
             Assert.True(m_pManager.WorkstationOperations.GetOpenApplications(pClassRoom, m_pServer.User));
             Assert.Equal(StateOperation.GET, m_pServer.Expect(PacketType.WORKSTATION, PacketCommand.APPLIST).Operation);
             Assert.False(m_pManager.WorkstationOperations.Shutdown(null, m_pServer.User, true));

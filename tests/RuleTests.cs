@@ -127,6 +127,14 @@ namespace STM.Tests
         }
 
         [Fact]
+        public void PacketHoldingATypeThatPacketsDoNotCarryIsRefused()
+        {
+            Packet p = Stm.NewPacket(PacketClass.SERVER, PacketType.COMMON, PacketCommand.OBJECT, StateOperation.SET, new System.Text.StringBuilder("text"));
+
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Packet.GetDeserializedPacket(p.Data));
+        }
+
+        [Fact]
         public void RawPacketSurvivesEncodingWithClassIdAndProperties()
         {
             RawPacketSTM pRaw = new RawPacketSTM(6);

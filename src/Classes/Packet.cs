@@ -267,8 +267,6 @@ namespace STM
                 if (m_bSerialized == true)
                     return m_pData;
 
-                m_bSerialized = true;
-
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter fmt = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                 System.IO.MemoryStream stream = new System.IO.MemoryStream();
 
@@ -277,6 +275,8 @@ namespace STM
 
                 Compress();
 
+                m_bSerialized = true;
+
                 return m_pData;
             }
         }
@@ -284,6 +284,7 @@ namespace STM
         public static Packet GetDeserializedPacket(byte[] a_pData)
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new PacketBinder();
             object deserializedObject = null;
             byte[] retData = Decompress(a_pData);
             System.IO.MemoryStream stream = new System.IO.MemoryStream(retData);
@@ -346,6 +347,34 @@ namespace STM
             return "Packet :: " +
                 String.Format("id={0} class={1} command={2} ", m_iPacketId, m_Class, m_Command) +
                 String.Format("type={0} operation={1} count={2}", m_Type, m_StateOperation, str);
+        }
+
+        /// <summary>
+        /// Lets a received packet hold only the types that packets carry: the state manager's own,
+        /// the outside types of its replies, enums, simple values, and arrays and lists of these.
+        /// </summary>
+        private class PacketBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly System.Type[] m_pAllowed = { typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan),
+                typeof(Guid), typeof(Version), typeof(ArrayList), typeof(Hashtable), typeof(System.Collections.Generic.List<>),
+                typeof(CMCCommon.CMCApplicationList), typeof(CMCCommon.CMCApplicationInfo), typeof(Pridelio.Licensing.License), typeof(Pridelio.Licensing.SwidResult) };
+
+            public override System.Type BindToType(string a_strAssembly, string a_strType)
+            {
+                System.Type pType = System.Type.GetType(a_strType + ", " + a_strAssembly);
+                if (pType == null || !IsAllowed(pType))
+                    throw new System.Runtime.Serialization.SerializationException("A packet may not hold " + a_strType);
+                return pType;
+            }
+
+            private static bool IsAllowed(System.Type a_pType)
+            {
+                if (a_pType.IsArray)
+                    return IsAllowed(a_pType.GetElementType());
+                if (a_pType.IsGenericType)
+                    return Array.IndexOf(m_pAllowed, a_pType.GetGenericTypeDefinition()) != -1 && Array.TrueForAll(a_pType.GetGenericArguments(), IsAllowed);
+                return a_pType.Assembly == typeof(Packet).Assembly || a_pType.IsPrimitive || a_pType.IsEnum || Array.IndexOf(m_pAllowed, a_pType) != -1;
+            }
         }
 
         //CLASS PRIVATE METHODS:

@@ -63,7 +63,7 @@ namespace STM
     /// <summary>
     /// Applies the local user's workstation states (locks, programs, documents, handouts) as one
     /// utility property set, each changed state by its path; a removed state is set to false, a
-    /// removed program's state to Closed.
+    /// removed program's or document's state to Closed.
     /// </summary>
     internal class CMCWorkstation : IDisposable
     {
@@ -85,10 +85,22 @@ namespace STM
                 IStateList pState = a_pStateList.GetStateListInterface(i);
                 string strPath = a_strPath == null ? pState.Type.ToString() : Names.Concat(a_strPath, pState.Type.ToString());
                 if (pState.Count == 0)
-                    a_pProperties.SetProperty(strPath, pState.Operation != StateOperation.Delete ? pState.Value : CMCCommon.CMCCommonDefs.RROBJ_PRGCTRL_PROP_PROGSTATE.Equals(pState.Type) ? (object)CMCCommon.CMCCommonDefs.RROBJ_PRGSTATE_NAME_CLOSED : false);
+                    a_pProperties.SetProperty(strPath, pState.Operation != StateOperation.Delete ? pState.Value : Removed(pState.Type));
                 else
                     AddChanged(pState, strPath, a_pProperties);
             }
+        }
+
+        /// <summary>
+        /// The value a removed state is given: Closed for a program's or a document's state, else false.
+        /// </summary>
+        private static object Removed(object a_Type)
+        {
+            if (CMCCommon.CMCCommonDefs.RROBJ_PRGCTRL_PROP_PROGSTATE.Equals(a_Type))
+                return CMCCommon.CMCCommonDefs.RROBJ_PRGSTATE_NAME_CLOSED;
+            if (CMCCommon.CMCCommonDefs.RROBJ_DOCCTRL_PROP_DOCSTATE.Equals(a_Type))
+                return CMCCommon.CMCCommonDefs.RROBJ_DOCSTATE_NAME_CLOSED;
+            return false;
         }
 
         public void Dispose()

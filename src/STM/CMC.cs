@@ -153,7 +153,7 @@ namespace STM
                 return false;
             }
 
-            Object Value = new Object();
+            Object Value = null;
             if (a_pStateList.Operation != Enums.StateOperation.Remove)
                 Value = a_pStateList.Value;
 

@@ -97,7 +97,7 @@ namespace STM
         /// </summary>
         private string NextAddress()
         {
-            m_iAddresses++;
+            m_iAddresses = m_iAddresses % 65535 + 1;
             return "239.255." + (m_iAddresses / 256) + "." + (m_iAddresses % 256);
         }
 

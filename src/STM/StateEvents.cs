@@ -37,7 +37,7 @@ namespace STM
             {
                 pStateList.List.Add(new StateList(a_Destination));
                 // and get its pointer
-                pStateList.GetStateList(0, ref pDestEventsList);
+                pStateList.GetStateList(pStateList.Count - 1, ref pDestEventsList);
             }
 
             STM.StateModify.SetInherit(pList, true);

@@ -140,8 +140,10 @@ namespace STM
       User pUser = (a_User as User);
       m_pRelayUser = pUser;
 
-      if (pUser.Parent == null)
+      if (pUser == null || pUser.Parent == null)
       {
+        m_pRelayUser = null;
+        System.Threading.Monitor.Exit(a_User);
         throw new System.Exception("Not a relay user");
       }
     }

@@ -222,8 +222,9 @@ namespace STM
                 }
                 catch (NoSuchStreamException)
                 {
-                  GetServersThread(state);
-                  return;
+                  al_pArrStreams.RemoveAt(j);
+                  j--;
+                  break;
                 }
                 catch (StreamNotCompleteException)
                 {
@@ -266,8 +267,9 @@ namespace STM
         
         Utils.Events.RaiseStreamerServersReceived(l_Servers);
       }
-      catch (Exception)
+      catch (Exception l_Ex)
       {
+        Utils.Events.RaiseInternalException(l_Ex);
       }
       finally
       {

@@ -108,6 +108,11 @@ namespace STM
                     {
                         a_strAddressTo = l_oType as string;
 
+                        if (a_pTo.StateListInterface == null)
+                        {
+                            return false;
+                        }
+
                         l_pStateList2 = a_pTo.StateListInterface.GetStateListInterface(Names._Audio);
                         if (l_pStateList2 == null)
                         {
