@@ -158,7 +158,14 @@ namespace STM.Events
                 if (m_pQueue.IsAddingCompleted)
                     return;
                 Interlocked.Increment(ref m_iPending);
-                m_pQueue.Add(new KeyValuePair<object, object[]>(a_pEventDelegate, a_Parameters));
+                try
+                {
+                    m_pQueue.Add(new KeyValuePair<object, object[]>(a_pEventDelegate, a_Parameters));
+                }
+                catch (InvalidOperationException)
+                {
+                    Interlocked.Decrement(ref m_iPending);
+                }
             }
 
             public void WaitForEmpty()

@@ -18,6 +18,8 @@ namespace STM
         public RawPacketSTM(byte[] a_pData)
             : base(a_pData, 1) // 1 = packet type of STM
         {
+            this.m_iId = -1;
+
             // just query these to makesure that the packet contains the neccessary keys.
             // must have values, and also has to be deserialized by being read
             int val = this.Class;

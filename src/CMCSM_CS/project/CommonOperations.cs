@@ -35,7 +35,7 @@ namespace STM {
     }
 
     protected virtual void Dispose( [MarshalAs(UnmanagedType.U1)] bool a_bDisposing ) {
-      if( a_bDisposing ) {
+      if( a_bDisposing && m_pUserProperties != null ) {
         ReleaseResources();
       }
     }

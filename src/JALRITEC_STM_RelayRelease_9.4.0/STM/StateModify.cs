@@ -955,7 +955,7 @@ namespace STM
 					cur = temp;
 			}
 
-			if (end_index >= len)
+			if (end_index >= len && cur != null)
 				cur.Value = a_Value;
 
 			return ret;

@@ -32,7 +32,7 @@ namespace STM {
 			if (!a_pQueueItem.GetType().Equals(typeof(QueueItem)))
 				return false;
 			
-			return (((a_pQueueItem as QueueItem).Item.Equals(Item)) ? 1 : 0) != 0;
+			return ((Object.Equals((a_pQueueItem as QueueItem).Item, Item)) ? 1 : 0) != 0;
 		}
 
 		public override int GetHashCode()

@@ -210,6 +210,9 @@ namespace STM
 
         public static int AddResource(Object a_pResource)
         {
+            if (m_iResources == -1)
+                m_iResources = 0;
+
             Log.LogInformation("STM", string.Format("^^^ Resource added ({0}): {1}", m_iResources, a_pResource));
             return ++m_iResources;
         }
