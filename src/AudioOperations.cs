@@ -267,7 +267,7 @@ namespace STM
 
 		    p.FromClassRoom = a_pClassRoom;
 
-			p.AddData(((IItem)a_pSession).SimpleItem);
+			p.AddData(a_pSession.SimpleItem);
 			p.AddData(a_pDestination.SimpleItem);
 			p.AddData(a_pProperties);
 

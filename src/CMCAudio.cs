@@ -205,15 +205,7 @@ namespace STM
         [return: MarshalAs(UnmanagedType.U1)]
         bool ApplyAudioState(IStateList a_pStateList)
         {
-            var b = true;
             string l_strAddress = (string)(a_pStateList.Type);
-
-            var j = a_pStateList.Count;
-            for (var i = 0; i < j; ++i)
-            {
-                var l_iState = a_pStateList.GetStateListInterface(i);
-                l_iState.Operation.ToString();
-            }
 
             var l_oCount = a_pStateList.Count;
             var k = 0;
@@ -236,7 +228,7 @@ namespace STM
                                 Logger.LoggerClient.Log.LogInformation("STM", "SetAudioProperty" + l_iState.Type.ToString());
                             }
 
-                            Audio.SetAudioProperty((string)l_strAddress, l_iState.Type, l_iState.Value);
+                            Audio.SetAudioProperty(l_strAddress, l_iState.Type, l_iState.Value);
                         }
                     }
                     ++k;
@@ -248,7 +240,7 @@ namespace STM
             {
                 case StateOperation.Start:
                     Logger.LoggerClient.Log.LogInformation("STM", "Start audio" + l_strAddress);
-                    Audio.StartAudio((string)l_strAddress);
+                    Audio.StartAudio(l_strAddress);
                     break;
 
                 case StateOperation.Apply:
@@ -259,7 +251,7 @@ namespace STM
             if (a_pStateList.Operation == StateOperation.End)
             {
                 Logger.LoggerClient.Log.LogInformation("STM", "End audio" + l_strAddress);
-                Audio.StopAudio((string)l_strAddress);
+                Audio.StopAudio(l_strAddress);
             }
 
             return false;

@@ -26,7 +26,7 @@ namespace STM
       m_pMe = null;
       m_pRelayUser = null;
       m_bConnected = false;
-      m_LoginStatus = STM.Enums.LoginStatus.HARA_HELARA;
+      m_LoginStatus = STM.Enums.LoginStatus.Logged_Out;
       m_pDataBuffer = new ArrayList();
       m_pAddressTable = new Hashtable();
       m_iCurrentId = -1;
@@ -453,7 +453,7 @@ namespace STM
 
         if (!bVisibilityChanged)
         {
-          pAllUsers = (pOrigClassRoom as IUserListOwner).UserListInterface;
+          pAllUsers = pOrigClassRoom.UserListInterface;
           // only send to those who are visible regardless of states
           pRemoveList = pAllUsers.GetVisibleList(pNoStates);
 
@@ -648,11 +648,11 @@ namespace STM
       // give all the information to those which can see it
       if (a_pUser.UpdateInfo.IsVisible == true)
       {
-        int iCount = (a_pClassRoom as IUserListOwner).UserListInterface.Count;
+        int iCount = a_pClassRoom.UserListInterface.Count;
 
         for (int iUser = 0; iUser < iCount; iUser++)
         {
-          IUser pUser = (a_pClassRoom as IUserListOwner).UserListInterface.GetUserInterface(iUser);
+          IUser pUser = a_pClassRoom.UserListInterface.GetUserInterface(iUser);
           
           if (pUser.Parent != null)
           {
@@ -703,7 +703,7 @@ namespace STM
         iID = this.GetNextId();
         pPacket.PacketId = iID;
       
-        IUserList pInformRest = (a_pClassRoom as IUserListOwner).UserListInterface.Subtract(pInformAll);
+        IUserList pInformRest = a_pClassRoom.UserListInterface.Subtract(pInformAll);
 
         if (pInformRest.Count == 0)
         {

@@ -84,7 +84,7 @@ namespace STM
 			if (STM.Types.IsUser(a_pDestination)) {
 				return UserToAddressBag( a_pDestination as User );
 			} else if (STM.Types.IsSession(a_pDestination)) {
-				Objects.ISession session =((Objects.ISession)(a_pDestination as Session));
+				Objects.ISession session = a_pDestination as Session;
 				return SessionToAddressBag( a_pClassRoom, session, a_blExcludeTutor );
 			} else if (STM.Types.IsClassroom(a_pDestination)) {	
 				return ClassRoomToAddressBag( a_pDestination as ClassRoom, a_blExcludeTutor );
@@ -109,10 +109,10 @@ namespace STM
 				return list;
 			} else if (STM.Types.IsSession(a_pDestination)) {
 				
-				STM.Objects.IUserListOwner owner = ((STM.Objects.IUserListOwner)(a_pDestination as Session));
+				STM.Objects.IUserListOwner owner = a_pDestination as Session;
 				
 				UserList newlist = new UserList();				
-				UserList list = ((Objects.IUserList)owner.UserListInterface) as UserList;
+				UserList list = owner.UserListInterface as UserList;
 				
 				User user = null;
 								
@@ -126,10 +126,10 @@ namespace STM
 				
 			} else if (STM.Types.IsClassroom(a_pDestination)) {	
 				
-				STM.Objects.IUserListOwner owner = ((STM.Objects.IUserListOwner)(a_pDestination as ClassRoom));
+				STM.Objects.IUserListOwner owner = a_pDestination as ClassRoom;
 				
 				UserList newlist = new UserList();				
-				UserList list = ((Objects.IUserList)owner.UserListInterface) as UserList;
+				UserList list = owner.UserListInterface as UserList;
 				
 				User user = null;
 								

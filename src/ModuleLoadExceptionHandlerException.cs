@@ -67,6 +67,6 @@ internal class ModuleLoadExceptionHandlerException : ModuleLoadException
     public override void GetObjectData(SerializationInfo info, StreamingContext context)
     {
         base.GetObjectData(info, context);
-        info.AddValue("NestedException", (object)NestedException, typeof(Exception));
+        info.AddValue("NestedException", NestedException, typeof(Exception));
     }
 }

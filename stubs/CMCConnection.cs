@@ -167,7 +167,7 @@ namespace CMC
         {
             MemoryStream pFrame = new MemoryStream();
             BinaryWriter pWriter = new BinaryWriter(pFrame);
-            pWriter.Write((byte)Crossroad.SEND);
+            pWriter.Write(Crossroad.SEND);
             pWriter.Write(a_pAddresses.Addresses.Count + a_pAddresses.Groups.Count);
             foreach (CMCClientAddress pAddress in a_pAddresses.Addresses)
             {
@@ -201,7 +201,7 @@ namespace CMC
                 m_pStream = pSocket.GetStream();
                 MemoryStream pFrame = new MemoryStream();
                 BinaryWriter pWriter = new BinaryWriter(pFrame);
-                pWriter.Write((byte)Crossroad.HELLO);
+                pWriter.Write(Crossroad.HELLO);
                 pWriter.Write(m_strDomain);
                 pWriter.Write(a_iWsId);
                 Crossroad.WriteFrame(m_pStream, pFrame.ToArray());

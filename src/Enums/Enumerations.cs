@@ -57,7 +57,7 @@ namespace STM {
 
         public enum LoginStatus
         {
-            Logged_Out = 0, HARA_HELARA = Logged_Out, DISCONNECTED = Logged_Out,
+            Logged_Out = 0, DISCONNECTED = Logged_Out,
             Login_to_Server, LOGGED_OUT = Login_to_Server,
             CONNECTED, Logging_in, Logging_out, Login_Failed, Timeout, VERSIONS_NOT_COMPATIBLE
         }

@@ -17,7 +17,7 @@ namespace STM
 
         public bool ProcessCommand(IClassRoom a_pClassRoom, IStateList a_pStateList)
         {
-            IStateList pScreen = ((IItem)Utils.Database.GetItem(a_pClassRoom, Utils.Communication.Me)).StateListInterface.GetStateListInterface(Names._Screen);
+            IStateList pScreen = Utils.Database.GetItem(a_pClassRoom, Utils.Communication.Me).StateListInterface.GetStateListInterface(Names._Screen);
             for (int i = 0; pScreen != null && i < a_pStateList.Count; i++)
             {
                 IStateList pEntry = a_pStateList.GetStateListInterface(i);

@@ -50,7 +50,7 @@ namespace STM
                     return 0;
                 }
 
-                int val = (int)System.Convert.ToInt32(prop.Value);
+                int val = System.Convert.ToInt32(prop.Value);
                 m_iId = val;
                 return val;
             }
@@ -78,7 +78,7 @@ namespace STM
                     return 0;
                 }
 
-                int val = (int)System.Convert.ToInt32(prop.Value);
+                int val = System.Convert.ToInt32(prop.Value);
                 m_iClass = val;
                 return val;
 

@@ -209,7 +209,7 @@ namespace STM
 
 			Logger.LoggerClient.Log.LogInformation("STM", "Connecting..." + a_UserType + a_strAddress);
 			m_strDomainPostfix = a_strDomainPostfix;
-			return Utils.m_pCMC.Connect( a_strAddress, a_strDomainPostfix, a_AddressType ) == 0 ? (bool)true : (bool)false;
+			return Utils.m_pCMC.Connect( a_strAddress, a_strDomainPostfix, a_AddressType ) == 0;
 		}
 
 		public bool Disconnect()
@@ -488,7 +488,7 @@ namespace STM
 			int i;
 			Packet pPacket = null;
 			RawPacketSTM raw = null;
-			PerformanceTimer pig = null;
+			PerformanceTimer pTimer = null;
 
 			Logger.LoggerClient.Log.LogInformation("STM", "Main thread started");
 
@@ -515,7 +515,7 @@ namespace STM
 							m_pDataList.RemoveAt(0);
 
 							// Start performance measurement
-							pig = PerformanceTimer.StartProcessPacket();
+							pTimer = PerformanceTimer.StartProcessPacket();
 
 							try 
 							{
@@ -536,7 +536,7 @@ namespace STM
 								Logger.LoggerClient.Log.LogError("STM", string.Format("Error in main thread (ProcessData): {0}", exception));
 							}
 							// End performance measurement
-							PerformanceTimer.StopProcessPacket(this, pig, pPacket);
+							PerformanceTimer.StopProcessPacket(this, pTimer, pPacket);
 						} // Next packet
 					}
 					catch( Exception e )
@@ -587,7 +587,7 @@ namespace STM
 		{
 			Packet		pPacket = null;
 
-			PerformanceTimer pig = null;
+			PerformanceTimer pTimer = null;
 
 			User	pRelayUser;
 			User	pClientUser;
@@ -597,11 +597,11 @@ namespace STM
 				lock( m_pMainThread ) 
 				{
 					// Start performance measurement			
-					pig = null;
+					pTimer = null;
 					if( a_Data.Length > 100000 ) 
 					{
-						pig = new PerformanceTimer();
-						pig.Start();
+						pTimer = new PerformanceTimer();
+						pTimer.Start();
 					}
 
 					try 
@@ -612,10 +612,10 @@ namespace STM
 						if( a_Data.Length > 100000 ) 
 						{
 							// Stop performance measurement
-							pig.Stop();
+							pTimer.Stop();
 
 							Trace.WriteLine(string.Format("Packet: {0}", pPacket));
-							Trace.WriteLine(string.Format("Packet {0}KB deserialized in {1} m", a_Data.Length / 1024, pig.Duration(TimeFormat.ms)));
+							Trace.WriteLine(string.Format("Packet {0}KB deserialized in {1} m", a_Data.Length / 1024, pTimer.Duration(TimeFormat.ms)));
 						}
 					}
 					catch( Exception ) 
@@ -635,7 +635,7 @@ namespace STM
 					// Packet relayed
 					if( pPacket.FromRelayUser != null ) 
 					{
-						pRelayUser = (User)pPacket.FromRelayUser;
+						pRelayUser = pPacket.FromRelayUser;
 
 						// Always the relayuser is the proper user
 						pPacket.Sender = pRelayUser;
@@ -645,7 +645,7 @@ namespace STM
 						// Normal packet
 						pClientUser = Converting.CMCClientToUser( a_cmcFromAddress );
 
-						pPacket.Sender = (User)pClientUser;
+						pPacket.Sender = pClientUser;
 					}
 
 					if (Utils.Database == null) 
@@ -653,7 +653,7 @@ namespace STM
 						return;
 					}
 
-					pUser = (User)Utils.Database.GetUser(pPacket.Sender);
+					pUser = Utils.Database.GetUser(pPacket.Sender);
 
 					if (pUser != null) 
 					{
@@ -674,7 +674,7 @@ namespace STM
 					#endregion
 
 					// discard packets sent by self
-					if( pPacket.Sender.Equals((User)Utils.Communication.Me) &&
+					if( pPacket.Sender.Equals(Utils.Communication.Me) &&
 						pPacket.Class != Enums.PacketClass.GUI )
 					{
 						return;
@@ -725,7 +725,7 @@ namespace STM
 						pPacketRaw.Sender = pUser;
 						// discard messages sent by self
 						if( pPacketRaw.Sender != null &&
-							pPacketRaw.Sender.Equals((User)Utils.Communication.Me) )
+							pPacketRaw.Sender.Equals(Utils.Communication.Me) )
 							return;
 
 						// Process packet
@@ -858,7 +858,7 @@ namespace STM
 			MyCMCClientAddress	pMyAddress = null;
 			Utils.m_pCMC.WhoAmI( ref pMyAddress );
 
-			User	pMe = (User)Converting.CMCClientToUser( pMyAddress );
+			User	pMe = Converting.CMCClientToUser( pMyAddress );
 			if( m_UserType == Enums.UserType.SubController ) 
 			{
 				pMe = new Relay( pMe.Domain, pMe.WsId );
@@ -1026,7 +1026,7 @@ namespace STM
 			IUserListOwner pUserList = pItem as IUserListOwner;
 			if( pUserList != null ) 
 			{
-				a_Count = (int) pUserList.UserListInterface.Count;
+				a_Count = pUserList.UserListInterface.Count;
 			}
 			else 
 			{
@@ -1258,7 +1258,7 @@ namespace STM
 			else if (a_ApplicationInfo.m_strApplicationName.Equals("TeacherBrowser.exe")) 
 			{
 				
-				StateManager.BrowserOperationsX.CloseMasterBrowser(pClassroom, (IItem)null, pUser);
+				StateManager.BrowserOperationsX.CloseMasterBrowser(pClassroom, null, pUser);
 			}
 			else 
 			{

@@ -165,7 +165,7 @@ namespace STM
             int lCount = a_pRawPacket.Count;
             for (int i = 0; i < lCount; ++i )
             {
-                if (a_pRawPacket.GetAt(i).Type == 2)
+                if (a_pRawPacket.GetAt(i).Type == (int)RawTypes.ERROR_VERSION)
                 {
                     Utils.Communication.LoginStatus = LoginStatus.VERSIONS_NOT_COMPATIBLE;
                     Utils.Events.RaiseUncombatibleVersion();

@@ -381,7 +381,7 @@ namespace STM
         {
             lock (m_Lock)
             {
-                IUserListOwner pOwner = a_pSession == null ? (IUserListOwner)Find(a_pClassRoom) : GetItem(a_pClassRoom, a_pSession) as IUserListOwner;
+                IUserListOwner pOwner = a_pSession == null ? Find(a_pClassRoom) : GetItem(a_pClassRoom, a_pSession) as IUserListOwner;
                 if (pOwner == null)
                     return false;
                 IUserList pUsers = pOwner.UserListInterface;

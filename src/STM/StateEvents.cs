@@ -70,7 +70,7 @@ namespace STM
             
             pEventList = new StateList(STM.Names._Events);
             pStateList = new StateList(a_Event);
-            pStateList.List.Add(new StateList((object)a_Destination));
+            pStateList.List.Add(new StateList(a_Destination));
             pStateList.GetStateList(0,ref pEventsList);
             pEventsList.List.Add(a_StateList);
             pEventList.List.Add(pStateList);

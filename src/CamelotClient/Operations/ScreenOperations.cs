@@ -102,7 +102,7 @@ namespace STM
 
                     if (pLocalUser != null)
                     {
-                        IStateList pScreenTransfer = (pLocalUser.StateListInterface as StateList).GetState(Names.Screen._Transfer) as IStateList;
+                        IStateList pScreenTransfer = (pLocalUser.StateListInterface as StateList).GetState(Names.Screen._Transfer);
 
                         if (pScreenTransfer != null)
                         {
