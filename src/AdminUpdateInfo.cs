@@ -1,12 +1,10 @@
 namespace STM
 {
-    using System.Runtime.InteropServices;
-
     public class AdminUpdateInfo : DefaultUpdateInfo
     {
         // Properties
-        public override bool Inherits { [return: MarshalAs(UnmanagedType.U1)] get { return false; } }
-        public override bool IsVisible { [return: MarshalAs(UnmanagedType.U1)] get { return false; } }
-        public override bool UserStates { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
+        public override bool Inherits { get { return false; } }
+        public override bool IsVisible { get { return false; } }
+        public override bool UserStates { get { return true; } }
     }
 }

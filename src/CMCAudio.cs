@@ -2,7 +2,6 @@ using STM.Objects;
 using System.Collections.Generic;
 using STM.Enums;
 using System;
-using System.Runtime.InteropServices;
 using static STM.Utils.Camelot;
 using Logger;
 
@@ -31,7 +30,6 @@ namespace STM
         /// Processes the STM commands
         /// </summary>
         /// <param name="a_pStateList">Full StateList for this owner object</param>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool ProcessCommand(IStateList a_pStateList )
         {
             int i = 0,
@@ -63,7 +61,6 @@ namespace STM
         /// <param name="a_Operation">The operation (start/end/apply)</param>
         /// <param name="a_AudioMode">MC/SIP operation?</param>
         /// <returns>True on success</returns>
-        [return: MarshalAs(UnmanagedType.U1)]
         public static bool GetAddress(IItem a_pFrom, IItem a_pTo, ref string a_strAddressFrom, ref string a_strAddressTo, StateOperation a_Operation, AudioMode a_AudioMode)
         {
             IStateList l_pStateList;
@@ -202,7 +199,6 @@ namespace STM
         /// </summary>
         /// <param name="a_pStateList">The statelist in this instance contains audio commands (e.g. a SYNEVEL recorder list)</param>
         /// <returns>True on success</returns>
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ApplyAudioState(IStateList a_pStateList)
         {
             string l_strAddress = (string)(a_pStateList.Type);
@@ -257,7 +253,7 @@ namespace STM
             return false;
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool a_bDisposing)
+        protected virtual void Dispose(bool a_bDisposing)
         {
             if (a_bDisposing)
             {

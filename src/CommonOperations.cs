@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 using CMCCommon;
 
@@ -34,7 +33,7 @@ namespace STM {
       m_pUserProperties = null;
     }
 
-    protected virtual void Dispose( [MarshalAs(UnmanagedType.U1)] bool a_bDisposing ) {
+    protected virtual void Dispose( bool a_bDisposing ) {
       if( a_bDisposing && m_pUserProperties != null ) {
         ReleaseResources();
       }
@@ -71,7 +70,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool GetClassRoom( string a_strClassRoom ) {
 
       Packet pPacket = new Packet();
@@ -97,7 +95,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool GetClassRoomList( IPropertyBag a_pClassRoomFilter,
                                          IPropertyBag a_pUserFilter ) {
 
@@ -128,7 +125,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool GetSessionUserList( IClassRoom    a_pClassRoom,
                                             ISession      a_pSession,
                                             IPropertyBag  a_pUserFilter ) {
@@ -165,7 +161,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool GetClassRoomUserList( IClassRoom a_pClassRoom,
                                               IPropertyBag a_pUserFilter ) {
 
@@ -197,7 +192,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool GetSession( IClassRoom a_pClassRoom,
                                     ISession a_pSession ) {
 
@@ -232,7 +226,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool JoinClassRoom( string       a_strClassRoom,
                                        IPropertyBag a_pUserProperties ) {
 
@@ -287,7 +280,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool LeaveClassRoom( IClassRoom a_pClassRoom ) {
 
       Packet pPacket = new Packet();
@@ -314,7 +306,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool DeleteClassRoom( IClassRoom a_pClassRoom ) {
 
       Packet pPacket = new Packet();
@@ -347,7 +338,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool CreateSession( IClassRoom  a_pClassRoom,
                                        string      a_strSession,
                                        SessionType a_Type ) {
@@ -380,7 +370,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool DeleteSession( IClassRoom a_pClassRoom,
                                        ISession a_pSession ) {
 
@@ -421,11 +410,10 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool AddUserToSession( IClassRoom  a_pClassRoom,
                                           ISession    a_pSession,
                                           IUser       a_pUser,
-                                          [MarshalAs(UnmanagedType.U1)] bool a_bForceInitialInherit ) {
+                                          bool a_bForceInitialInherit ) {
 
       Packet pPacket = new Packet();
 
@@ -467,7 +455,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool AddUserToSession( IClassRoom  a_pClassRoom,
                                           ISession    a_pSession,
                                           IUser       a_pUser ) {
@@ -493,11 +480,10 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveUserFromSession( IClassRoom  a_pClassRoom,
                                                ISession    a_pSession,
                                                IUser       a_pUser,
-                                               [MarshalAs(UnmanagedType.U1)] bool a_bForcceInherit ) {
+                                               bool a_bForcceInherit ) {
       Packet pPacket = new Packet();
 
       if( a_pClassRoom == null )
@@ -538,7 +524,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveUserFromSession( IClassRoom  a_pClassRoom,
                                                ISession    a_pSession,
                                                IUser       a_pUser ) {
@@ -559,7 +544,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveUser( IClassRoom a_pClassRoom,
                                     IItem a_pDestination ) {
       Packet pPacket = new Packet();
@@ -603,12 +587,11 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool SendObject( IClassRoom  a_pClassRoom,
                                     IItem       a_pDestination,
                                     object      a_pObject,
                                     string      a_Id,
-                                    [MarshalAs(UnmanagedType.U1)] bool a_bRemoveMeFromDest ) {
+                                    bool a_bRemoveMeFromDest ) {
       Packet pPacket = new Packet();
       byte[] aData = null;
       int    nSize = 0;
@@ -662,7 +645,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool SendObject( IClassRoom  a_pClassRoom,
                                     IItem       a_pDestination,
                                     object      a_pObject,
@@ -688,11 +670,10 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool SendObject( IClassRoom  a_pClassRoom,
                                     IItem       a_pDestination,
                                     object      a_pObject,
-                                    [MarshalAs(UnmanagedType.U1)] bool a_bRemoveMeFromDest ) {
+                                    bool a_bRemoveMeFromDest ) {
       Packet pPacket = new Packet();
       byte[] aData = null;
       int    nSize = 0;
@@ -738,7 +719,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool SendObject( IClassRoom  a_pClassRoom,
                                     IItem       a_pDestination,
                                     object      a_pObject ) {
@@ -758,7 +738,6 @@ namespace STM {
     /// Success or failure in the form bool.
     /// </returns>
     /// <remarks>It is important that object that is sent gets always serialized.</remarks>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool SendObjectToService( object a_Object, string a_Id ) {
 
       Packet pPacket = new Packet();
@@ -795,7 +774,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RegisterService( string a_Id ) {
 
       Packet pPacket = new Packet();
@@ -822,7 +800,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool UnRegisterService( string a_Id ) {
 
       Packet pPacket = new Packet();
@@ -855,7 +832,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool SetState( IClassRoom a_pClassRoom,
                                   IItem a_pDestination,
                                   IPropertyBag a_pProperties ) {
@@ -902,7 +878,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveState( IClassRoom  a_pClassRoom,
                                      IItem       a_pDestination,
                                      IStateList  a_pStateList ) {
@@ -957,7 +932,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveState( IClassRoom  a_pClassRoom,
                                      IItem       a_pDestination,
                                      IPropertyBag  a_pProperties ) {
@@ -997,7 +971,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool MoveService( IUser a_Service, IClassRoom a_ToClassRoom,
                                      ISession a_ToSession ) {
 
@@ -1025,7 +998,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool MoveService( IUser a_Service, IClassRoom a_ToClassRoom ) {
 
       Packet pPacket = new Packet();
@@ -1052,7 +1024,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveService( IUser a_Service, IClassRoom a_ToClassRoom,
                                      ISession a_ToSession ) {
 
@@ -1080,7 +1051,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool RemoveService( IUser a_Service, IClassRoom a_ToClassRoom ) {
 
       Packet pPacket = new Packet();
@@ -1104,7 +1074,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool ListServices() {
 
       Packet pPacket = new Packet();
@@ -1126,7 +1095,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool GetLicense( string a_ProductId ) {
       if( a_ProductId == null )
         return false;
@@ -1152,7 +1120,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool ReleaseLicense( string a_ProductId ) {
       if( a_ProductId == null )
         return false;
@@ -1177,7 +1144,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool LicensesInDB() {
 
       Packet pPacket = new Packet();
@@ -1199,7 +1165,6 @@ namespace STM {
     /// <returns>
     /// Success or failure in the form bool.
     /// </returns>
-    [ return: MarshalAs( UnmanagedType.U1 )]
     public virtual bool QueryLicenseCount( string a_ProductId ) {
       Packet pPacket = new Packet();
 

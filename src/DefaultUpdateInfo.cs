@@ -1,6 +1,5 @@
 namespace STM
 {
-	using System.Runtime.InteropServices;
 	using STM.Objects;
 
 	public class DefaultUpdateInfo : IUserUpdates
@@ -11,12 +10,12 @@ namespace STM
         }
 
         // Properties
-        public virtual bool Classrooms { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
-        public virtual bool Inherits { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
-        public virtual bool IsVisible { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
-        public virtual bool OwnStates { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
-        public virtual bool Sessions { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
-        public virtual bool UserList { [return: MarshalAs(UnmanagedType.U1)] get { return true; } }
-        public virtual bool UserStates { [return: MarshalAs(UnmanagedType.U1)] get { return false; } }
+        public virtual bool Classrooms { get { return true; } }
+        public virtual bool Inherits { get { return true; } }
+        public virtual bool IsVisible { get { return true; } }
+        public virtual bool OwnStates { get { return true; } }
+        public virtual bool Sessions { get { return true; } }
+        public virtual bool UserList { get { return true; } }
+        public virtual bool UserStates { get { return false; } }
 	}
 }

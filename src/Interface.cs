@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Logger.LoggerClient;
 using CMC;
@@ -260,7 +259,7 @@ namespace STM
         /// <returns>
         /// <para>True on success, false otherwise.</para>
         /// </returns>
-        public bool Initialize(Form a_Form, CMCUtilityInfoBag a_pUtilities, [MarshalAs(UnmanagedType.U1)] bool a_bMultipleInstance)
+        public bool Initialize(Form a_Form, CMCUtilityInfoBag a_pUtilities, bool a_bMultipleInstance)
 		{
             Utils.Initialize(a_Form, a_pUtilities);
             Utils.DuplicateInstance = a_bMultipleInstance;
@@ -303,7 +302,7 @@ namespace STM
         /// <para>True if connection succeed.</para>
         /// <para>False otherwise.</para>
         /// </returns>
-        public virtual bool Connect(UserType a_UserType, [MarshalAs(UnmanagedType.U1)] bool a_bRandomDomain)
+        public virtual bool Connect(UserType a_UserType, bool a_bRandomDomain)
         {
             return Connect(a_UserType, "", a_bRandomDomain);
         }
@@ -354,7 +353,7 @@ namespace STM
         /// <para>True if connection succeed.</para>
         /// <para>False otherwise.</para>
         /// </returns>
-        public virtual bool Connect(UserType a_UserType, string a_strAddress, [MarshalAs(UnmanagedType.U1)] bool a_bRandomDomain)
+        public virtual bool Connect(UserType a_UserType, string a_strAddress, bool a_bRandomDomain)
         {
             return Connect(a_UserType, a_strAddress, a_bRandomDomain, AddressType.eAddressTypeCrossroadIPAddress);
         }
@@ -411,7 +410,7 @@ namespace STM
         /// <para>True if connection succeed.</para>
         /// <para>False otherwise.</para>
         /// </returns>
-        public virtual bool Connect(UserType a_UserType, string a_strAddress, [MarshalAs(UnmanagedType.U1)] bool a_bRandomDomain, AddressType a_AddressType)
+        public virtual bool Connect(UserType a_UserType, string a_strAddress, bool a_bRandomDomain, AddressType a_AddressType)
         {
             string strDomain;
 
@@ -719,7 +718,7 @@ namespace STM
 		/// If this param is false this method has been called from the garbage collector, and only unmanaged resources 
 		/// must be released, because managed resources may not exist or exist but in an undetermined state.
 		/// </param>
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing == true)
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 using CMCCommon;
 using STM.Objects;
 using STM.Events;
@@ -65,7 +64,7 @@ namespace STM
         /// <returns>
         /// <para>True on success, false otherwise.</para>
         /// </returns>
-        public bool Initialize(Form a_Form, [MarshalAs(UnmanagedType.U1)] bool a_MultipleInstance)
+        public bool Initialize(Form a_Form, bool a_MultipleInstance)
         {
             return m_pStateManager.Initialize(a_Form, null, a_MultipleInstance);
         }
@@ -104,7 +103,7 @@ namespace STM
         /// <returns>
         /// <para>True on success, false otherwise.</para>
         /// </returns>
-        public bool Initialize(Form a_Form, CMCUtilityInfoBag a_pUtilities, [MarshalAs(UnmanagedType.U1)] bool a_MultipleInstance)
+        public bool Initialize(Form a_Form, CMCUtilityInfoBag a_pUtilities, bool a_MultipleInstance)
         {
             return m_pStateManager.Initialize(a_Form, a_pUtilities, a_MultipleInstance);
         }
@@ -123,7 +122,7 @@ namespace STM
         /// <returns>
         /// <para>True on success, false otherwise.</para>
         /// </returns>
-        public bool Initialize(CMCUtilityInfoBag a_pUtilities, [MarshalAs(UnmanagedType.U1)] bool a_MultipleInstance)
+        public bool Initialize(CMCUtilityInfoBag a_pUtilities, bool a_MultipleInstance)
         {
             return m_pStateManager.Initialize(null, a_pUtilities, a_MultipleInstance);
         }
@@ -402,7 +401,7 @@ namespace STM
 		/// If this param is false this method has been called from the garbage collector, and only unmanaged resources 
 		/// must be released, because managed resources may not exist or exist but in an undetermined state.
 		/// </param>
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing == true)
 			{

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using Logger.LoggerClient;
 using CMC;
 using STM.Enums;
@@ -28,7 +27,7 @@ namespace STM
 		#endregion
 
 		#endregion
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 	}

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.IO;
 using STM.Events;
@@ -238,12 +237,10 @@ namespace STM
 
         public static bool DuplicateInstance
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return m_bDuplicateInstance;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 m_bDuplicateInstance = value;

@@ -1,6 +1,3 @@
-using System.Runtime.InteropServices;
-
-
 namespace STM
 {
     internal interface IDatabase
@@ -11,19 +8,14 @@ namespace STM
         void StartRequestedModification(STM.Objects.IItem a_Item);
         void EndRequestedModification();
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool Clear();
-        [return: MarshalAs(UnmanagedType.U1)]
         bool RemoveUser(STM.Objects.IUser a_pUser);
-        [return: MarshalAs(UnmanagedType.U1)]
         bool AddUser(STM.Objects.IUser a_pUser);
 
         User GetUser(STM.Objects.IUser a_pUser);
 
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool MarkUserActive(STM.Objects.IUser a_pUser, [MarshalAs(UnmanagedType.U1)] bool a_IsActive);
+        bool MarkUserActive(STM.Objects.IUser a_pUser, bool a_IsActive);
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool Contains(STM.Objects.IUser a_pUser);
 
         //Returns 0 for no, 1 as global, 2 as local
@@ -36,27 +28,19 @@ namespace STM
         /// <returns></returns>
         int HasState(STM.Objects.IStateList a_FindState);
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ModifyClassRoom(STM.Objects.IClassRoom a_pClassRoom, Enums.StateOperation a_StateOperation);
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ModifyClassRoomSession(STM.Objects.IClassRoom a_pClassRoom,  STM.Objects.ISession a_pSession, Enums.StateOperation a_StateOperation);
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ModifyClassRoomUser(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IUser a_pUser, Enums.StateOperation a_StateOperation);
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifyClassRoomState(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IStateList a_pStateList, [MarshalAs(UnmanagedType.U1)] bool a_bSendUpdate);
+        bool ModifyClassRoomState(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IStateList a_pStateList, bool a_bSendUpdate);
 
         //Modifes an user/session assigned states
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifySessionUser(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IUser a_pUser, Enums.StateOperation a_Operation, [MarshalAs(UnmanagedType.U1)] bool a_bSendUpdate, [MarshalAs(UnmanagedType.U1)] bool a_bInitialInherit);
+        bool ModifySessionUser(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IUser a_pUser, Enums.StateOperation a_Operation, bool a_bSendUpdate, bool a_bInitialInherit);
 
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifySessionUser(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IUser a_pUser, Enums.StateOperation a_Operation, [MarshalAs(UnmanagedType.U1)] bool a_bSendUpdate);
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifySessionState(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IStateList a_pStateList, [MarshalAs(UnmanagedType.U1)] bool a_bSendUpdate);
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifyUserState(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IUser a_pUser, STM.Objects.IStateList a_pStateList, [MarshalAs(UnmanagedType.U1)] bool a_bSendUpdate);
+        bool ModifySessionUser(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IUser a_pUser, Enums.StateOperation a_Operation, bool a_bSendUpdate);
+        bool ModifySessionState(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IStateList a_pStateList, bool a_bSendUpdate);
+        bool ModifyUserState(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IUser a_pUser, STM.Objects.IStateList a_pStateList, bool a_bSendUpdate);
 
         /// <summary>
         /// Modifies the requested state to the given item. If the item is a user, it will use the user user list
@@ -68,7 +52,6 @@ namespace STM
         /// <param name="a_pItem"></param>
         /// <param name="a_pStateList"></param>
         /// <returns></returns>
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ModifyStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IItem a_pItem, STM.Objects.IStateList a_pStateList);
 
         /// <summary>
@@ -79,8 +62,7 @@ namespace STM
         /// <param name="a_pStateList">State list to add</param>
         /// <param name="a_bInheriting">Alters inherit flag</param>
         /// <returns></returns>
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifyUserStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IStateList a_pStateList, [MarshalAs(UnmanagedType.U1)] bool a_bInheriting);
+        bool ModifyUserStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IStateList a_pStateList, bool a_bInheriting);
 
         /// <summary>
         /// Modifies all users, regardless if they are active in the given classroom
@@ -89,8 +71,7 @@ namespace STM
         /// <param name="a_pStateList">State list to add</param>
         /// <param name="a_bInheriting">Alters inherit flag</param>
         /// <returns></returns>
-        [return: MarshalAs(UnmanagedType.U1)]
-        bool ModifyUserStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IStateList a_pStateList, [MarshalAs(UnmanagedType.U1)] bool a_bInheriting);
+        bool ModifyUserStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IStateList a_pStateList, bool a_bInheriting);
 
         /// <summary>
         /// Equivalent to calling ModifyUserStates with inherit flag false
@@ -99,7 +80,6 @@ namespace STM
         /// <param name="a_pSession"></param>
         /// <param name="a_pStateList"></param>
         /// <returns></returns>
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ModifyUserStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.ISession a_pSession, STM.Objects.IStateList a_pStateList);
 
         /// <summary>
@@ -108,15 +88,12 @@ namespace STM
         /// <param name="a_pClassRoom"></param>
         /// <param name="a_pStateList"></param>
         /// <returns></returns>
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ModifyUserStates(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IStateList a_pStateList);
 
         STM.Objects.IItem GetItem(STM.Objects.IClassRoom a_pClassRoom, STM.Objects.IItem a_pItem);
         
-        [return: MarshalAs(UnmanagedType.U1)]
         bool QueueOperation(QueueItem a_pQueueItem);
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool QueuedOperationsExist();
 
         //Properties

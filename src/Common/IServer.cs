@@ -5,8 +5,7 @@ namespace STM
     {
         void ProcessPacket(Packet a_pPacket);
 
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        bool SendStateManagerInfo([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool a_bToAll);
+        bool SendStateManagerInfo(bool a_bToAll);
 
         /// <summary>
         /// Called to process packet processing and disconnecting for the server.

@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 namespace STM
 {
     public enum TimeFormat
@@ -11,7 +9,6 @@ namespace STM
 
     interface ICMCController
     {
-        [return: MarshalAs(UnmanagedType.U1)]
         bool ProcessUserStateChanged(STM.Objects.IClassRoom a_pClassRoom, StateList a_pStateList, ref string a_pInfoForCrash);
         object GetLatestUtility();
     }
