@@ -859,8 +859,7 @@ namespace STM
     /// <returns>The id</returns>
     private int GetNextId()
     {
-      int iId = ++m_iCurrentId;
-      return iId;
+      return ++m_iCurrentId;
     }
     /// <summary>
     /// Releases the resources

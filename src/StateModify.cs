@@ -11,11 +11,11 @@ namespace STM
 		public static bool Modify(StateList a_Dest, StateList a_Modifier)
 		{
 			bool modified = false;
-			Modify2(a_Dest, a_Modifier, ref modified);
+			ModifyState(a_Dest, a_Modifier, ref modified);
 			return modified;
 		}
 
-		public static StateOperation Modify2(StateList a_Dest, StateList a_Modifier, ref bool a_Modified)
+		public static StateOperation ModifyState(StateList a_Dest, StateList a_Modifier, ref bool a_Modified)
 		{
 			StateOperation ret_op = StateOperation.None;
 			StateOperation ret;
@@ -32,7 +32,7 @@ namespace STM
 				{
 					StateList temp = null;
 					a_Modifier.GetStateList(cnt1, ref temp);
-					ret = Modify2(a_Dest, temp, ref a_Modified);
+					ret = ModifyState(a_Dest, temp, ref a_Modified);
 
 					ret_op = (ret == StateOperation.None) ? ret_op : ret;
 				}
@@ -69,7 +69,7 @@ namespace STM
 			for (int cnt1 = 0; cnt1 < cnt; cnt1++)
 			{
 				a_Modifier.GetStateList(cnt1, ref temp2);
-				ret = Modify2(dest_state, temp2, ref a_Modified);
+				ret = ModifyState(dest_state, temp2, ref a_Modified);
 
 				if (ret != StateOperation.None)
 				{
@@ -188,11 +188,9 @@ namespace STM
 
 			if (add_to_dest_state == false && a_Modifier.Count == 0 && dest_state.Count > 0)
 			{
-				StateList temp3 = dest_state;
-
 				SetOperation(dest_state, op, true);
-				SetModified(temp3, true);
-				SetOwned(temp3, true);
+				SetModified(dest_state, true);
+				SetOwned(dest_state, true);
 			}
 
 			return op;

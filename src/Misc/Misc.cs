@@ -45,8 +45,7 @@ namespace STM
             System.IO.MemoryStream ms = new System.IO.MemoryStream(a_InData);
             ms.Position = 0;
 
-            object l_pObj = bf.Deserialize(ms);
-            return l_pObj;
+            return bf.Deserialize(ms);
         }
 
         public static int UserTypeToOrder(UserType t)

@@ -51,11 +51,7 @@ namespace STM
 
         public override int GetHashCode()
         {
-            int l_iBuild = Build * 10;
-            int l_iMajor = (Major + l_iBuild) * 10;
-
-            int l_iResult = Minor + l_iMajor;
-            return l_iResult;
+            return Minor + (Major + Build * 10) * 10;
         }
 
         public void Get()
