@@ -32,7 +32,7 @@ namespace STM
       m_iCurrentId = -1;
     }
  
-    private void ge()
+    private void ReleaseResources()
     {
       Utils.RemoveResource(this);
     }
@@ -864,11 +864,11 @@ namespace STM
     /// <summary>
     /// Releases the resources
     /// </summary>
-    protected virtual void Dispose(bool A_0)
+    protected virtual void Dispose(bool a_bDisposing)
     {
-      if (A_0)
+      if (a_bDisposing)
       {
-        this.ge();
+        this.ReleaseResources();
       }
     }
 

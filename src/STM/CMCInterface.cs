@@ -952,7 +952,7 @@ namespace STM
 			return 0;
 		}
 
-		int CMCConnectionStatusChanged( ConnectionEventArgs A_0) 
+		int CMCConnectionStatusChanged( ConnectionEventArgs a_pArgs) 
 		{
 			return 0;
 		}

@@ -110,7 +110,7 @@ namespace STM
             pPacket.Operation = StateOperation.GET;
             Utils.Communication.SendToAll(pPacket);
         }
-        private void OnLoginTimeout(Object A_0, ElapsedEventArgs A_1)
+        private void OnLoginTimeout(Object a_pSender, ElapsedEventArgs a_pArgs)
         {
         }
         private void SendLogin(UserType a_UserType)
